@@ -13,6 +13,7 @@ namespace VirtualPhotoOrganizer.Burning
 	/// <summary>
 	/// Burns data to CDs
 	/// </summary>
+	[IsBurnInterface]
 	internal class CdRecord : AlbumBurnFileHandler, IBurn
 	{
 		#region Constants

@@ -64,6 +64,7 @@ namespace VirtualPhotoOrganizer.Util
             this.ExpDesc = exportDescription;
             this.Cancel.Value = false;
             doneDel = dDel;
+            LoadStrings(language);
 
             this.ProgUpdate = progUpdate;
             // Cancelling from the progress dialog only raises a flag; every loop checks it after
@@ -307,8 +308,8 @@ namespace VirtualPhotoOrganizer.Util
         }
 
         /// <summary>
-        /// Only some labels are filled; LsVPO, LsPrev, LsNext, LsDesc and LsThumbs are never
-        /// assigned here and stay null.
+        /// Fills every label of the progress messages, the overwrite question and the pages from
+        /// the string table; language is not used.
         /// </summary>
         private void LoadStrings(string language)
         {
@@ -317,6 +318,11 @@ namespace VirtualPhotoOrganizer.Util
             this.LsHTML = VpoResourceManager.GetString("HTML");
             this.LsOverwrite = VpoResourceManager.GetString("HTMLOverwrite");
             this.LsResize = VpoResourceManager.GetString("Resizing");
+            this.LsVPO = VpoResourceManager.GetString("HTMLVPO");
+            this.LsPrev = VpoResourceManager.GetString("HTMLPrev");
+            this.LsNext = VpoResourceManager.GetString("HTMLNext");
+            this.LsDesc = VpoResourceManager.GetString("HTMLDesc");
+            this.LsThumbs = VpoResourceManager.GetString("HTMLThumbs");
         }
 
         private void Resize(string destPath, int width, int height, int quality, InterpolationMode intMode)
