@@ -22,7 +22,7 @@ case "${1:-build}" in
 	test)
 		build
 		status=0
-		xvfb-run -a mono tests/bin/xunit.console.exe tests/bin/Tests.dll -noappdomain > tests/bin/result.txt 2>&1 || status=$?
+		XDG_CONFIG_HOME="$PWD/tests/bin/config" xvfb-run -a mono tests/bin/xunit.console.exe tests/bin/Tests.dll -noappdomain > tests/bin/result.txt 2>&1 || status=$?
 		cat tests/bin/result.txt
 		# xunit's summary "Total: T, Errors: E, Failed: F, Skipped: S" becomes "N passed, N failed".
 		grep -oE 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+' tests/bin/result.txt | tail -1 |

@@ -28,11 +28,15 @@ namespace VirtualPhotoOrganizer
         private MenuItem miFromFolder;
         private MenuItem miDelete;
         private MenuItem miRename;
+        private MenuItem miSearch;
+        private MenuItem miExport;
+        private MenuItem miBurn;
         private MenuItem miPhoto;
         private MenuItem miInfo;
         private MenuItem miSlideShow;
         private MenuItem miRotLeft;
         private MenuItem miRotRight;
+        private MenuItem miEdit;
         private Splitter splitter;
         #endregion
 
@@ -61,11 +65,15 @@ namespace VirtualPhotoOrganizer
             this.miFromFolder = new System.Windows.Forms.MenuItem();
             this.miDelete = new System.Windows.Forms.MenuItem();
             this.miRename = new System.Windows.Forms.MenuItem();
+            this.miSearch = new System.Windows.Forms.MenuItem();
+            this.miExport = new System.Windows.Forms.MenuItem();
+            this.miBurn = new System.Windows.Forms.MenuItem();
             this.miPhoto = new System.Windows.Forms.MenuItem();
             this.miInfo = new System.Windows.Forms.MenuItem();
             this.miSlideShow = new System.Windows.Forms.MenuItem();
             this.miRotLeft = new System.Windows.Forms.MenuItem();
             this.miRotRight = new System.Windows.Forms.MenuItem();
+            this.miEdit = new System.Windows.Forms.MenuItem();
             this.splitter = new System.Windows.Forms.Splitter();
             this.SuspendLayout();
             // 
@@ -89,7 +97,10 @@ namespace VirtualPhotoOrganizer
             this.miFromFiles,
             this.miFromFolder,
             this.miDelete,
-            this.miRename});
+            this.miRename,
+            this.miSearch,
+            this.miExport,
+            this.miBurn});
             this.miAlbum.Text = "&Album";
             this.miAddAlbum.Text = "Add Album";
             this.miAddAlbum.Click += new System.EventHandler(this.miAddAlbum_Click);
@@ -101,11 +112,19 @@ namespace VirtualPhotoOrganizer
             this.miDelete.Click += new System.EventHandler(this.miDelete_Click);
             this.miRename.Text = "Rename";
             this.miRename.Click += new System.EventHandler(this.miRename_Click);
+            this.miSearch.Shortcut = System.Windows.Forms.Shortcut.CtrlF;
+            this.miSearch.Text = "Search";
+            this.miSearch.Click += new System.EventHandler(this.miSearch_Click);
+            this.miExport.Text = "Export as HTML";
+            this.miExport.Click += new System.EventHandler(this.miExport_Click);
+            this.miBurn.Text = "Burn to CD";
+            this.miBurn.Click += new System.EventHandler(this.miBurn_Click);
             this.miPhoto.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.miInfo,
             this.miSlideShow,
             this.miRotLeft,
-            this.miRotRight});
+            this.miRotRight,
+            this.miEdit});
             this.miPhoto.Text = "&Photo";
             this.miInfo.Text = "Image info";
             this.miInfo.Click += new System.EventHandler(this.miInfo_Click);
@@ -116,6 +135,8 @@ namespace VirtualPhotoOrganizer
             this.miRotLeft.Click += new System.EventHandler(this.miRotLeft_Click);
             this.miRotRight.Text = "Rotate right";
             this.miRotRight.Click += new System.EventHandler(this.miRotRight_Click);
+            this.miEdit.Text = "Edit";
+            this.miEdit.Click += new System.EventHandler(this.miEdit_Click);
             // 
             // albumsPane
             // 
@@ -179,6 +200,10 @@ namespace VirtualPhotoOrganizer
             this.miSlideShow.Text = VpoResourceManager.GetString("SlideShow");
             this.miRotLeft.Text = VpoResourceManager.GetString("RotateLeft");
             this.miRotRight.Text = VpoResourceManager.GetString("RotateRight");
+            this.miSearch.Text = VpoResourceManager.GetString("Search");
+            this.miExport.Text = VpoResourceManager.GetString("ExportHTML");
+            this.miBurn.Text = VpoResourceManager.GetString("BurnCD");
+            this.miEdit.Text = VpoResourceManager.GetString("EditPhoto");
         }
 
         /// <summary>
@@ -292,14 +317,39 @@ namespace VirtualPhotoOrganizer
             this.albumsPane.AddAlbum();
         }
 
+        private void miBurn_Click(object sender, EventArgs e)
+        {
+            if (this.albumsPane.SelectedAlbum != null)
+            {
+                new Dialogs.BurnDialog(this.albumsPane.SelectedAlbum).ShowDialog();
+            }
+        }
+
         private void miDelete_Click(object sender, EventArgs e)
         {
             this.albumsPane.DeleteAlbum();
         }
 
+        private void miEdit_Click(object sender, EventArgs e)
+        {
+            int index = this.SelectedIndex;
+            if (index >= 0 && new PhotoEditor(this.CurrAlbum.Photos[index]).ShowDialog() == DialogResult.OK)
+            {
+                this.ShowPhotos();
+            }
+        }
+
         private void miExit_Click(object sender, EventArgs e)
         {
             this.Close();
+        }
+
+        private void miExport_Click(object sender, EventArgs e)
+        {
+            if (this.albumsPane.SelectedAlbum != null)
+            {
+                new Dialogs.HTMLExportDialog(this.albumsPane.SelectedAlbum).ShowDialog();
+            }
         }
 
         private void miFromFiles_Click(object sender, EventArgs e)
@@ -369,6 +419,11 @@ namespace VirtualPhotoOrganizer
                 this.ShowPhotos();
                 this.lvPhotos.Items[index].Selected = true;
             }
+        }
+
+        private void miSearch_Click(object sender, EventArgs e)
+        {
+            new Dialogs.SearchDialog(this.albumsPane).Show();
         }
 
         private void miSlideShow_Click(object sender, EventArgs e)

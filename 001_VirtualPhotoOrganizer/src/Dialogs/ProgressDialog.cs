@@ -96,11 +96,12 @@ namespace VirtualPhotoOrganizer.Dialogs
 			pbProgress.TabIndex = 2;
 			AutoScaleBaseSize = new Size(5, 13);
 			ClientSize = new Size(392, 106);
-			ControlBox = false;
 			Controls.Add(pbProgress);
 			Controls.Add(lbMessage);
 			Controls.Add(bCancel);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
+			// After FormBorderStyle: set before it, Mono takes the caption off the client height.
+			ControlBox = false;
 			MaximizeBox = false;
 			MinimizeBox = false;
 			Name = "ProgressDialog";

@@ -128,12 +128,15 @@ namespace VirtualPhotoOrganizer.Photo {
         private void SetBitmapData() {
             // One load fills all four image fields, so the first access to any of them serves the
             // others.
-            Bitmap bmp = new Bitmap(Image.FromFile(this._PhotoPath));
+            // The resolution is read from the loaded file; a copied bitmap does not keep it.
+            Image image = Image.FromFile(this._PhotoPath);
+            Bitmap bmp = new Bitmap(image);
             this._ImageHeight = bmp.Height;
             this._ImageWidth = bmp.Width;
-            this._HorizontalResolution = bmp.HorizontalResolution;
-            this._VerticalResolution = bmp.VerticalResolution;
+            this._HorizontalResolution = image.HorizontalResolution;
+            this._VerticalResolution = image.VerticalResolution;
             bmp.Dispose();
+            image.Dispose();
         }
 
         //Properties provide lazy loading of some data
