@@ -22,6 +22,7 @@ case "${1:-build}" in
 	test)
 		build
 		status=0
+		rm -rf tests/bin/config
 		XDG_CONFIG_HOME="$PWD/tests/bin/config" xvfb-run -a mono tests/bin/xunit.console.exe tests/bin/Tests.dll -noappdomain > tests/bin/result.txt 2>&1 || status=$?
 		cat tests/bin/result.txt
 		# xunit's summary "Total: T, Errors: E, Failed: F, Skipped: S" becomes "N passed, N failed".

@@ -49,7 +49,7 @@ namespace Tests
         /// <summary>Holiday (a.jpg with a thumbnail, b.jpg) with the sub-album Beach (c.jpg), in a new folder.</summary>
         private static Album Holiday(out string dir)
         {
-            dir = Path.Combine(Path.GetTempPath(), "burn" + Guid.NewGuid().ToString("N"));
+            dir = Ui.TempDir();
             Directory.CreateDirectory(Path.Combine(dir, "Thumbnails"));
             File.WriteAllText(Path.Combine(dir, "Thumbnails", "th_a.png"), "th");
             Album album = new Album("Holiday", Path.Combine(dir, "Holiday.epga"));
@@ -64,27 +64,13 @@ namespace Tests
             return album;
         }
 
-        /// <summary>
-        /// Waits, handling this thread's window messages, for the message box a burn ends with;
-        /// closes it and returns its caption ("Success" has none, "BurnFailed" has one).
-        /// </summary>
+        /// <summary>Closes the message box a burn ends with and returns its caption ("Success" has none).</summary>
         private static string CloseMessageBox()
         {
-            for (int i = 0; i < 600; i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(100);
-                Form box = null;
-                try { box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm"); }
-                catch (InvalidOperationException) { } // opened by the burn's thread while being read
-                if (box != null)
-                {
-                    string caption = box.Text;
-                    box.BeginInvoke(new MethodInvoker(box.Close));
-                    return caption;
-                }
-            }
-            throw new TimeoutException("no message box");
+            string caption = null;
+            Ui.Answer("MessageBoxForm", f => { caption = f.Text; f.Close(); });
+            Ui.WaitUntil(() => caption != null);
+            return caption;
         }
 
         private static string Run(string file, string args)

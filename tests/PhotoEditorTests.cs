@@ -107,6 +107,18 @@ namespace Tests
         }
 
         [Fact]
+        public void InvertSavesTheComplementaryColours()
+        {
+            VPOBitmap bitmap = new VPOBitmap(this.WritePhoto(8, 6, At));
+            bitmap.InvertImage();
+
+            using (Bitmap saved = bitmap.GetImageForSaving())
+            {
+                AssertPixels(saved, 8, 6, (x, y) => Color.FromArgb(255 - At(x, y).R, 255 - At(x, y).G, 255 - At(x, y).B));
+            }
+        }
+
+        [Fact]
         public void CropsAreRelativeToTheCurrentCropAndSaveThatPart()
         {
             VPOBitmap bitmap = new VPOBitmap(this.WritePhoto(8, 6, At));
@@ -197,8 +209,9 @@ namespace Tests
             Rectangle bounds = ((VPOBitmap)typeof(PhotoEditor).GetField("EditBitmap", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor)).PhotoBounds;
             on("OnMouseDown").Invoke(preview, new object[] { new MouseEventArgs(MouseButtons.Left, 1,
                 bounds.X + (int)Math.Ceiling(5 * bounds.Width / 100.0), bounds.Y + (int)Math.Ceiling(5 * bounds.Height / 50.0), 0) });
-            on("OnMouseMove").Invoke(preview, new object[] { new MouseEventArgs(MouseButtons.Left, 0,
-                bounds.X + 15 * bounds.Width / 100, bounds.Y + 10 * bounds.Height / 50, 0) });
+            MouseEventArgs end = new MouseEventArgs(MouseButtons.Left, 0, bounds.X + 15 * bounds.Width / 100, bounds.Y + 10 * bounds.Height / 50, 0);
+            on("OnMouseMove").Invoke(preview, new object[] { end });
+            on("OnMouseUp").Invoke(preview, new object[] { end });
             button("Crop").PerformClick();
             button("Save").PerformClick();
 

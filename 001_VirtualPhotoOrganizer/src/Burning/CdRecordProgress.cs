@@ -38,32 +38,37 @@ namespace VirtualPhotoOrganizer.Burning
 				this.reading = true;
 			}
 
-			string line;
-			while((line = sr.ReadLine()) != null)
+			try
 			{
-				lock(this)
+				string line;
+				while((line = sr.ReadLine()) != null)
 				{
-					this.errors.Append(line).Append('\n');
-				}
-
-				Match m = trackProgress.Match(line);
-				if(m.Success)
-				{
-					int total = int.Parse(m.Groups[2].Value);
-					if(total > 0)
+					lock(this)
 					{
-						int percent = int.Parse(m.Groups[1].Value) * 100 / total;
-						if(percent != this.lastPercent && this.ProgressUpdate != null)
-							this.ProgressUpdate(percent);
-						this.lastPercent = percent;
+						this.errors.Append(line).Append('\n');
+					}
+
+					Match m = trackProgress.Match(line);
+					if(m.Success)
+					{
+						int total = int.Parse(m.Groups[2].Value);
+						if(total > 0)
+						{
+							int percent = int.Parse(m.Groups[1].Value) * 100 / total;
+							if(percent != this.lastPercent && this.ProgressUpdate != null)
+								this.ProgressUpdate(percent);
+							this.lastPercent = percent;
+						}
 					}
 				}
 			}
-
-			lock(this)
+			finally
 			{
-				this.reading = false;
-				Monitor.PulseAll(this);
+				lock(this)
+				{
+					this.reading = false;
+					Monitor.PulseAll(this);
+				}
 			}
 		}
 

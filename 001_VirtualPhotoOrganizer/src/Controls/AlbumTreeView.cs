@@ -106,7 +106,13 @@ namespace VirtualPhotoOrganizer.Controls
 		{
 			base.OnItemDrag(e);
 			if (DragAllowed && e.Button == MouseButtons.Left)
-				DoDragDrop(e.Item, DragDropEffects.Move);
+			{
+				// Mono begins a label edit when the selected node is pressed; dragging ends it.
+				TreeNode n = (TreeNode) e.Item;
+				if (n.IsEditing)
+					n.EndEdit(true);
+				DoDragDrop(n, DragDropEffects.Move);
+			}
 		}
 
 		/// <summary>

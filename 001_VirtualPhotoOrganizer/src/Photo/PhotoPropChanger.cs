@@ -27,7 +27,7 @@ namespace VirtualPhotoOrganizer.Photo {
                         new[]{ 0,  -1f, 0,  0, 0},
                         new[]{ 0,  0,  -1f, 0, 0},
                         new[]{ 0,  0,  0,   1f, 0},
-                        new[]{ 0,  0,  0,   0, 1f}};
+                        new[]{ 1f, 1f, 1f,  0, 1f}};
 
         //combines matrices
         public static float[][] CombineMatrices(float[][] m1, float[][] m2) {
