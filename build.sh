@@ -32,6 +32,8 @@ case "${1:-build}" in
 		;;
 	start)
 		build
-		mono 001_VirtualPhotoOrganizer/bin/VirtualPhotoOrganizer.exe
+		# From the exe's folder, where the cmd.exe stand-in must be found.
+		cd 001_VirtualPhotoOrganizer/bin
+		exec mono VirtualPhotoOrganizer.exe
 		;;
 esac

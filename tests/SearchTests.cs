@@ -24,11 +24,6 @@ namespace Tests
             return a;
         }
 
-        private static T Find<T>(Control c, string name) where T : Control
-        {
-            return (T)c.Controls.Find(name, true)[0];
-        }
-
         /// <summary>
         /// A shown dialog over a pane whose root album holds the given albums (in memory only).
         /// </summary>
@@ -47,15 +42,11 @@ namespace Tests
         /// </summary>
         private static ListView.ListViewItemCollection ClickSearch(SearchDialog sd, string pattern)
         {
-            Find<TextBox>(sd, "tbPattern").Text = pattern;
-            Button search = Find<Button>(sd, "bSearch");
+            Ui.Find<TextBox>(sd, "tbPattern").Text = pattern;
+            Button search = Ui.Find<Button>(sd, "bSearch");
             search.PerformClick();
-            for (int i = 0; i < 1000 && !search.Enabled; i++)
-            {
-                Application.DoEvents();
-            }
-            Assert.True(search.Enabled);
-            return Find<ListView>(sd, "lvResults").Items;
+            Ui.WaitUntil(() => search.Enabled);
+            return Ui.Find<ListView>(sd, "lvResults").Items;
         }
 
         [Theory]
@@ -88,12 +79,8 @@ namespace Tests
                 s.ResultUpdate = r => results.Add(r);
                 s.SearchEnded = () => ended = true;
                 s.ExecuteSearch();
-                for (int i = 0; i < 1000 && !ended; i++)
-                {
-                    Application.DoEvents();
-                }
+                Ui.WaitUntil(() => ended);
 
-                Assert.True(ended);
                 Assert.Equal(found ? 1 : 0, results.Count);
             }
         }
@@ -119,7 +106,7 @@ namespace Tests
             using (SearchDialog sd = ShownDialog(AlbumWith("Many", 50)))
             {
                 // Runs at the search's first pause for input, when Stop is enabled.
-                Button stop = Find<Button>(sd, "bStop");
+                Button stop = Ui.Find<Button>(sd, "bStop");
                 sd.BeginInvoke(new MethodInvoker(stop.PerformClick));
 
                 Assert.Empty(ClickSearch(sd, "photo"));
