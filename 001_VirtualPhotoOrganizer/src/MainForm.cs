@@ -177,7 +177,7 @@ namespace VirtualPhotoOrganizer
             this.Controls.Add(this.albumsPane);
             this.Menu = this.mainMenu;
             this.Name = "MainForm";
-            this.Text = "Virtual Photo Organizer";
+            this.Text = "Photo Organizer";
             this.Load += new System.EventHandler(this.MainForm_Load);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
             this.ResumeLayout(false);
