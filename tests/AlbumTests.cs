@@ -109,7 +109,8 @@ namespace Tests
 
         /// <summary>
         /// Two of three photos clash with files already in the album; with "use this" checked the
-        /// first answer serves the whole batch. Only the originals of copied photos are deleted.
+        /// first answer serves the whole batch. Only the originals of copied photos are deleted,
+        /// and the photos already there keep their own thumbnails.
         /// </summary>
         [Theory]
         [InlineData("bRename", new[] { "a.jpg", "b.jpg", "a_1.jpg", "b_1.jpg", "c.jpg" }, new string[0])]
@@ -122,12 +123,16 @@ namespace Tests
             PhotoCollection photos = new PhotoCollection();
             foreach (string name in new[] { "a.jpg", "b.jpg" })
             {
+                string thumb = Path.Combine(albumDir, "Thumbnails", "th_" + Path.ChangeExtension(name, ".png"));
                 File.Copy(Ui.WritePhoto(Path.Combine(src, name), 20, 20, Color.Gray), Path.Combine(albumDir, name));
-                album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(Path.Combine(albumDir, name), "", name, "", DateTime.Now));
+                Directory.CreateDirectory(Path.GetDirectoryName(thumb));
+                new Resizer().CreateThumbnail(Path.Combine(albumDir, name), thumb);
+                album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(Path.Combine(albumDir, name), thumb, name, "", DateTime.Now));
             }
+            byte[] thumbOfA = File.ReadAllBytes(album.Photos[0].Thumbnail);
             foreach (string name in new[] { "a.jpg", "b.jpg", "c.jpg" })
             {
-                photos.Add(new VirtualPhotoOrganizer.Photo.Photo(Ui.WritePhoto(Path.Combine(src, name), 20, 20, Color.Gray), "", name, "", DateTime.Now));
+                photos.Add(new VirtualPhotoOrganizer.Photo.Photo(Ui.WritePhoto(Path.Combine(src, name), 20, 20, Color.Red), "", name, "", DateTime.Now));
             }
             int asked = 0;
             Ui.Answer("PhotoExistsDialog", f =>
@@ -144,6 +149,8 @@ namespace Tests
             Assert.Equal(1, asked);
             Assert.Equal(inAlbum, album.Photos.Select(p => Path.GetFileName(p.Path)));
             Assert.Equal(originalsKept, Directory.GetFiles(src).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(inAlbum.Length, album.Photos.Select(p => p.Thumbnail).Distinct().Count());
+            Assert.Equal(thumbOfA, File.ReadAllBytes(album.Photos[0].Thumbnail));
         }
 
         [Fact]

@@ -93,9 +93,9 @@ namespace VirtualPhotoOrganizer.Util
                 {
                     src = info.Name;
 
-                    // Thumbnail name uses the source file name, so a photo renamed by Retry still
-                    // points at the original name's thumbnail, e.g. "a.jpg" copied as "a_1.jpg"
-                    // gets "th_a.png".
+                    // Thumbnail name uses the source file name; a photo renamed by Retry gets
+                    // the new name's thumbnail instead, e.g. "a.jpg" copied as "a_1.jpg" gets
+                    // "th_a_1.png".
                     dest = thumbPref + Path.GetFileNameWithoutExtension(photo.Path) + ".png";
 
                     // A photo already inside the album folder is not copied; it is only registered
@@ -158,6 +158,7 @@ namespace VirtualPhotoOrganizer.Util
                                         }
 
                                         File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
+                                        dest = thumbPref + Path.GetFileNameWithoutExtension(src) + ".png";
 
                                         Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
                                                                     photo.Title  + '_' +  t_num.ToString(), photo.Description, photo.TimeTaken));
