@@ -83,6 +83,8 @@ namespace Tests
             Assert.Equal(2, Field(show, "CurrIndex"));
             ((Button)Field(show, "bRight")).PerformClick();
             Assert.Equal(0, Field(show, "CurrIndex"));
+            // The buffer is drawn 1:1 into the client area; a larger one would be squashed into it.
+            Assert.Equal(show.ClientSize, ((Bitmap)Field(show, "buffer")).Size);
             show.Close();
         }
 

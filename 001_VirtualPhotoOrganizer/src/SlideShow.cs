@@ -272,9 +272,9 @@ namespace VirtualPhotoOrganizer {
                 //prepare the buffer
                 if (grHwnd == null) {
                     // The contexts and the buffer are created once, on the first draw, and the
-                    // buffer takes the window size at that moment.
+                    // buffer takes the client area's size at that moment.
                     grHwnd = Graphics.FromHwnd(Handle);
-                    buffer = new Bitmap(Width, Height);
+                    buffer = new Bitmap(ClientRectangle.Width, ClientRectangle.Height);
                     grBuffer = Graphics.FromImage(buffer);
                 }
 
