@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Web;
+using System.Windows.Forms;
+using VirtualPhotoOrganizer.Dialogs;
 using VirtualPhotoOrganizer.Photo;
 using VirtualPhotoOrganizer.Util;
 using Xunit;
@@ -124,6 +127,45 @@ namespace Tests
             Assert.Contains("<title>&lt;Tom &amp; Jerry&gt;</title>", first);
             Assert.Contains("About &lt;Tom &amp; Jerry&gt;", first);
             Assert.Contains("&lt;Tom &amp; Jerry&gt;</div>", Read("index.htm"));
+        }
+
+        /// <summary>
+        /// Through the dialog, as the main window shows it: the done message comes on the dialog's
+        /// thread, after the progress window has closed.
+        /// </summary>
+        [Fact]
+        public void TheDialogReportsOnItsOwnThreadOnceTheProgressWindowIsGone()
+        {
+            Album album = new Album("Trips", Path.Combine(Ui.TempDir(), "Trips.epga"));
+            foreach (VirtualPhotoOrganizer.Photo.Photo p in Photos)
+                album.Photos.Add(p);
+            bool reported = false, onDialogThread = false, progressOpen = true;
+            ProgressDialog[] before = Application.OpenForms.OfType<ProgressDialog>().ToArray();
+            Ui.Answer("HTMLExportDialog", f =>
+            {
+                Ui.Find<TextBox>(f, "tbDest").Text = Dest;
+                Ui.Find<Button>(f, "bOK").PerformClick();
+            });
+            new HTMLExportDialog(album).ShowDialog();
+            // Mono raises no Idle inside a message box opened from DoEvents, so a timer finds it.
+            System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer();
+            poll.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+                if (box == null)
+                    return;
+                poll.Stop();
+                onDialogThread = !box.InvokeRequired;
+                progressOpen = Application.OpenForms.OfType<ProgressDialog>().Except(before).Any();
+                reported = true;
+                box.BeginInvoke((MethodInvoker)box.Close);
+            };
+            poll.Start();
+            Ui.WaitUntil(() => reported);
+
+            Assert.True(onDialogThread);
+            Assert.False(progressOpen);
+            Assert.True(File.Exists(Path.Combine(Dest, "index.htm")));
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		private Button bTextColor;
 		private ComboBox cbInterp;
 		private CheckBox cbDesc;
+		private WindowsFormsSynchronizationContext dialogThread;
 		private Container components;
 		private GroupBox gbPictures;
 		private Label lbBgColor;
@@ -89,6 +90,8 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void bOK_Click(object sender, EventArgs e)
 		{
+			// This dialog's handle is gone once the export ends, so its thread is kept this way.
+			dialogThread = new WindowsFormsSynchronizationContext();
 			HTMLExporter exporter = new HTMLExporter(Album.Photos, cbDesc.Checked, "en", new ProgressDialog(),
 				ExportDone);
 			string dest = tbDest.Text.Trim();
@@ -112,12 +115,14 @@ namespace VirtualPhotoOrganizer.Dialogs
 		}
 
 		/// <summary>
-		///     Runs on the exporter's thread, which also asks its overwrite questions; the argument is
-		///     the cancel flag.
+		///     Called on the exporter's thread after it has posted the progress window's close; the
+		///     message is posted to this dialog's thread behind that close, so the progress window is
+		///     gone before the message box disables the other windows. The argument is the cancel
+		///     flag.
 		/// </summary>
 		private void ExportDone(bool cancelled)
 		{
-			MessageBox.Show(cancelled ? LsUserAbort : LsDone);
+			dialogThread.Post(delegate { MessageBox.Show(cancelled ? LsUserAbort : LsDone); }, null);
 		}
 
 		private void InitializeComponent()
