@@ -60,6 +60,19 @@ namespace Tests
                 loaded.Photos.Select(p => p.Path + p.Thumbnail + p.Title + p.Description + p.TimeTaken));
             Assert.Equal("Rome", loaded.Albums.Single().AlbumName);
             Assert.Equal(sub.Photos[0].Path, loaded.Albums[0].Photos.Single().Path);
+
+            // Relative paths, as on a burned disc, are read against the file's folder, not the
+            // current one.
+            Album disc = new Album("Disc", Path.Combine(dir, "Disc.epga"));
+            disc.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo("Trips0.jpg", Path.Combine("Thumbnails", "th_Trips0.png"), "", "", DateTime.Now));
+            disc.Albums.Add(new Album("Rome", Path.Combine("Sub", "Rome.epga")));
+            disc.SaveAlbum();
+            Assert.NotEqual(dir, Environment.CurrentDirectory);
+
+            loaded = Album.FromFile(disc.AlbumPath);
+
+            Assert.Equal(a.Photos[0].Path + a.Photos[0].Thumbnail, loaded.Photos[0].Path + loaded.Photos[0].Thumbnail);
+            Assert.Equal(sub.Photos[0].Path, loaded.Albums[0].Photos.Single().Path);
         }
 
         [Fact]

@@ -139,8 +139,13 @@ namespace Tests
             bi.IncludeVpoViewer = bi.CreateAutorun = bi.CreateCdRootAlbum = true;
             Dictionary<string, string> files = new Tree(bi).Files.ToDictionary(f => f.PathOnCD, f => f.FullPathOnHD);
 
-            Assert.Equal(new[] { "Gdi32.dll", "Holiday.epga", "Holiday/Beach/Beach.epga", "Holiday/Beach/c.jpg", "Holiday/Thumbnails/th_a.png",
-                "Holiday/a.jpg", "Holiday/b.jpg", "VirtualPhotoOrganizer.exe", "autorun.inf" }, files.Keys.OrderBy(k => k, StringComparer.Ordinal));
+            Assert.Equal(new[] { "Holiday/Beach/Beach.epga", "Holiday/Beach/c.jpg", "Holiday/Thumbnails/th_a.png", "Holiday/a.jpg", "Holiday/b.jpg" },
+                files.Keys.Where(k => k.Contains("/")).OrderBy(k => k, StringComparer.Ordinal));
+            // The viewer with what it needs to start from the disc, and none of the burn programs,
+            // debug files or native stand-ins.
+            Assert.Subset(new HashSet<string>(files.Keys), new HashSet<string> { "Holiday.epga", "autorun.inf", "VirtualPhotoOrganizer.exe",
+                "VirtualPhotoOrganizer.exe.config", "Gdi32.dll", "Gdi32.dll.config", "System.Resources.Extensions.dll", "VpoSettings.xml" });
+            Assert.DoesNotContain(files.Keys, k => k.EndsWith("cdrecord.exe") || k.EndsWith("mkisofs.exe") || k.EndsWith(".pdb") || k.EndsWith(".so"));
             Assert.Equal(Path.Combine(Application.StartupPath, "Gdi32.dll"), files["Gdi32.dll"]);
             Assert.Contains("open=VirtualPhotoOrganizer.exe", File.ReadAllText(files["autorun.inf"]));
             XmlDocument epga = new XmlDocument();
@@ -148,6 +153,9 @@ namespace Tests
             Assert.Equal("Holiday/a.jpg", epga.SelectSingleNode("album/photos/photo/@path").Value);
             Assert.Equal("Holiday/Thumbnails/th_a.png", epga.SelectSingleNode("album/photos/photo/@thumbnail").Value);
             Assert.Equal("Holiday/Beach/Beach.epga", epga.SelectSingleNode("album/albums/album/@path").Value);
+            // A sub-album's file lists its photos below its own folder.
+            epga.Load(files["Holiday/Beach/Beach.epga"]);
+            Assert.Equal("c.jpg", epga.SelectSingleNode("album/photos/photo/@path").Value);
         }
 
         [Fact]

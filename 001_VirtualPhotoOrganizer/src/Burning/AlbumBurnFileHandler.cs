@@ -30,8 +30,15 @@ namespace VirtualPhotoOrganizer.Burning
 
 			if(bi.IncludeVpoViewer)
 			{
-				this.AddFile(Application.StartupPath + Path.DirectorySeparatorChar + exe, root);
-				this.AddFile(Application.StartupPath + Path.DirectorySeparatorChar + "Gdi32.dll", root);
+				// What the viewer needs of the program's folder: the exe, the assemblies beside it,
+				// their config files and the settings; not the burn programs, the debug files or
+				// the folders below it.
+				foreach(string file in Directory.GetFiles(Application.StartupPath))
+				{
+					string name = Path.GetFileName(file), ext = Path.GetExtension(file).ToLower();
+					if(name == exe || name == "VpoSettings.xml" || ext == ".dll" || ext == ".config")
+						this.AddFile(file, root);
+				}
 			}
 
 			if(bi.CreateAutorun)
@@ -49,8 +56,8 @@ namespace VirtualPhotoOrganizer.Burning
 
 		/// <summary>
 		/// Adds the album's folder below parent with its photos and the folders of its sub-albums.
-		/// With forDisc set it also returns a copy of the album whose paths are relative to the
-		/// disc (photos, thumbnails, which then go into a Thumbnails folder, and the sub-albums'
+		/// With forDisc set it also returns a copy of the album whose paths are its files' paths on
+		/// the disc (photos, thumbnails, which then go into a Thumbnails folder, and the sub-albums'
 		/// files, which are written into their folders); otherwise it returns null.
 		/// </summary>
 		private Album AddAlbum(Album album, VpoDirectory parent, bool forDisc, out VpoDirectory dir)
@@ -95,11 +102,24 @@ namespace VirtualPhotoOrganizer.Burning
 		}
 
 		/// <summary>
-		/// Saves the album to a temporary file that goes on the disc as fileName in dir; afterwards
-		/// the album's AlbumPath is its path on the disc, as its parent's file lists it.
+		/// Saves the album to a temporary file that goes on the disc as fileName in dir, with its
+		/// paths made relative to dir, as Album reads them; afterwards the album's AlbumPath is its
+		/// path on the disc, which its parent's file makes relative in turn.
 		/// </summary>
 		private void WriteAlbumFile(Album discAlbum, string fileName, VpoDirectory dir)
 		{
+			int below = 0;
+			for(VpoDirectory d = dir; d != null; d = d.ParentDirectory)
+				below += d.Name.Length;
+			foreach(Photo.Photo p in discAlbum.Photos)
+			{
+				p.Path = p.Path.Substring(below);
+				if(p.Thumbnail != string.Empty)
+					p.Thumbnail = p.Thumbnail.Substring(below);
+			}
+			foreach(Album sub in discAlbum.Albums)
+				sub.AlbumPath = sub.AlbumPath.Substring(below);
+
 			discAlbum.AlbumPath = Path.GetTempFileName();
 			discAlbum.SaveAlbum();
 

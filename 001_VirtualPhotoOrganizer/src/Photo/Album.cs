@@ -32,20 +32,26 @@ namespace VirtualPhotoOrganizer.Photo
             return album;
         }
 
+        /// <summary>
+        /// A relative path in the file (as on a burned disc) is read against the file's folder;
+        /// absolute paths stay as they are.
+        /// </summary>
         protected void Load()
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(this._AlbumPath);
             XmlElement root = doc.DocumentElement;
+            string folder = Path.GetDirectoryName(Path.GetFullPath(this._AlbumPath));
             this._AlbumName = root.GetAttribute("name");
             foreach (XmlElement p in root.SelectNodes("photos/photo"))
             {
-                this._Photos.Add(new Photo(p.GetAttribute("path"), p.GetAttribute("thumbnail"), p.GetAttribute("title"),
+                string thumbnail = p.GetAttribute("thumbnail");
+                this._Photos.Add(new Photo(Path.Combine(folder, p.GetAttribute("path")), thumbnail == string.Empty ? thumbnail : Path.Combine(folder, thumbnail), p.GetAttribute("title"),
                     p.GetAttribute("description"), DateTime.Parse(p.GetAttribute("timeTaken"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)));
             }
             foreach (XmlElement a in root.SelectNodes("albums/album"))
             {
-                this._Albums.Add(Album.FromFile(a.GetAttribute("path")));
+                this._Albums.Add(Album.FromFile(Path.Combine(folder, a.GetAttribute("path"))));
             }
         }
 
