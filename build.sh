@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# deps: installs what a new Debian machine lacks; build: the native stand-in, Gdi32, the program
+# deps: installs what a new Debian machine lacks; build: the native stand-ins, Gdi32, the program
 # and the tests; test: builds, then runs the tests under Xvfb; start: builds, then starts the program.
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -8,6 +8,8 @@ export MONO_IOMAP=all
 build() {
 	mkdir -p stubs/native/bin
 	gcc -shared -fPIC -O2 -Wall -o stubs/native/bin/libgdi32.so stubs/native/gdi32.c -lX11
+	mkdir -p stubs/burn/bin
+	gcc -O2 -Wall -o stubs/burn/bin/mkisofs.exe stubs/burn/mkisofs.c
 	dotnet build tests/Tests.csproj -nologo -v q -clp:NoSummary
 }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,9 +25,8 @@ namespace Tests
     {
         private class Progress : IProgressUpdate
         {
-#pragma warning disable 67
             public event CancelProcessDelegate CancelProcess;
-#pragma warning restore 67
+            public void Cancel() { CancelProcess(); }
             public ManualResetEvent Finished = new ManualResetEvent(false);
             public IAsyncResult BeginInvokeMaxUpdate(int max, string message) { return null; }
             public IAsyncResult BeginInvokeProcessFinished() { Finished.Set(); return null; }
@@ -64,11 +64,15 @@ namespace Tests
             return album;
         }
 
-        /// <summary>Closes the message box a burn ends with and returns its caption ("Success" has none).</summary>
+        /// <summary>Closes the message box a burn ends with and returns its caption and text.</summary>
         private static string CloseMessageBox()
         {
             string caption = null;
-            Ui.Answer("MessageBoxForm", f => { caption = f.Text; f.Close(); });
+            Ui.Answer("MessageBoxForm", f =>
+            {
+                caption = f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                f.Close();
+            });
             Ui.WaitUntil(() => caption != null);
             return caption;
         }
@@ -96,7 +100,7 @@ namespace Tests
                 Assert.Equal("VIRTUAL CD-RW STAND-IN", dialog.Controls["cmbDrives"].Text.Trim());
                 dialog.Controls["tbDiscName"].Text = "Our Holiday";
                 ((Button)dialog.Controls["bOK"]).PerformClick();
-                Assert.Equal("", CloseMessageBox());
+                Assert.Equal(": " + VpoResourceManager.GetString("Success"), CloseMessageBox());
             }
 
             string[] listing = Run("isoinfo", "-J -f -i " + image).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
@@ -120,7 +124,7 @@ namespace Tests
                 CdRecord burner = new CdRecord();
                 Assert.True(burner.IsAvailable);
                 burner.StartBurningProcess(bi);
-                Assert.Equal(VpoResourceManager.GetString("BurnFailed"), CloseMessageBox());
+                Assert.StartsWith(VpoResourceManager.GetString("BurnFailed") + ": ", CloseMessageBox());
                 Assert.True(progress.Finished.WaitOne(10000));
             }
             finally
@@ -128,6 +132,30 @@ namespace Tests
                 Environment.SetEnvironmentVariable("CDRECORD_STANDIN_FAIL", null);
             }
             Assert.False(File.Exists(Path.Combine(dir, "disc.iso")));
+        }
+
+        [Fact]
+        public void ACancelDuringTheWriteEndsInTheAbortMessage()
+        {
+            string dir;
+            Progress progress = new Progress();
+            BurnInfo bi = new BurnInfo();
+            bi.RootAlbum = Holiday(out dir);
+            bi.UpdateInterface = progress;
+            // 8 MB, which the writer takes in at 5 MB/s while the image builder waits on the pipe.
+            File.WriteAllBytes(Path.Combine(dir, "b.jpg"), new byte[8 << 20]);
+            string image = Path.Combine(dir, "disc.iso");
+            Environment.SetEnvironmentVariable("CDRECORD_STANDIN_IMAGE", image);
+
+            CdRecord burner = new CdRecord();
+            Assert.True(burner.IsAvailable);
+            burner.StartBurningProcess(bi);
+            Ui.WaitUntil(() => File.Exists(image) && new FileInfo(image).Length > 0);
+            progress.Cancel();
+
+            Assert.Equal(": " + VpoResourceManager.GetString("UserAbort"), CloseMessageBox());
+            Assert.True(progress.Finished.WaitOne(10000));
+            Assert.True(new FileInfo(image).Length < 8 << 20);
         }
 
         [Fact]
@@ -159,11 +187,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ProgressTurnsCdrecordsTrackLinesIntoPercentagesAndKeepsTheText()
+        public void ProgressTakesMkisofsPercentagesAndKeepsTheText()
         {
             string output = "Starting to write CD/DVD at speed 4 in real TAO mode for single session.\n"
-                + "\rTrack 01:    1 of    4 MB written (fifo 100%) [buf  99%]   4.0x.\rTrack 01:    1 of    4 MB written (fifo 100%) [buf  98%]   4.0x."
-                + "\rTrack 01:    3 of    4 MB written (fifo  99%) [buf  99%]   4.0x.\ncdrecord: Input/output error. write_g1: scsi sendcmd: no error\n";
+                + " 25.40% done, estimate finish Sun Dec 13 16:19:08 2026\n\rTrack 01:    1 MB written (fifo 100%) [buf  99%]   4.0x."
+                + "\rTrack 01:    2 MB written (fifo 100%) [buf  98%]   4.0x. 75.10% done, estimate finish Sun Dec 13 16:19:09 2026\n"
+                + " 75.90% done, estimate finish Sun Dec 13 16:19:09 2026\ncdrecord: Input/output error. write_g1: scsi sendcmd: no error\n";
             CdRecordProgress progress = new CdRecordProgress();
             List<int> percents = new List<int>();
             progress.ProgressUpdate += percents.Add;

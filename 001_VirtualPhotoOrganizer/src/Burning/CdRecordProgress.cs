@@ -6,20 +6,22 @@ using System.Threading;
 namespace VirtualPhotoOrganizer.Burning
 {
 	/// <summary>
-	/// Reads the error output of a mkisofs | cdrecord run: turns cdrecord's progress lines into
-	/// percentages and keeps all of the text, which is where both programs report their results.
+	/// Reads the error output of a mkisofs | cdrecord run: takes the percentages from mkisofs's
+	/// progress lines and keeps all of the text, which is where both programs report their results.
+	/// cdrecord reads the image from the pipe as it writes it, so it cannot tell how much is left,
+	/// and mkisofs, held back by the pipe, is only as far as the write.
 	/// </summary>
 	internal class CdRecordProgress
 	{
 		public delegate void ProgressUpdateDelegate(int percent);
 
 		/// <summary>
-		/// Raised on the reading thread each time the written percentage changes.
+		/// Raised on the reading thread each time the percentage changes.
 		/// </summary>
 		public event ProgressUpdateDelegate ProgressUpdate;
 
-		// e.g. "Track 01:   12 of   25 MB written (fifo 100%) [buf  99%]   4.0x."
-		private static Regex trackProgress = new Regex(@"Track\s+\d+:\s*(\d+)\s+of\s+(\d+)\s+MB written");
+		// e.g. " 25.40% done, estimate finish Sun Dec 13 16:19:08 2026"
+		private static Regex imageProgress = new Regex(@"(\d+)\.\d+% done");
 
 		private StringBuilder errors = new StringBuilder();
 
@@ -48,17 +50,13 @@ namespace VirtualPhotoOrganizer.Burning
 						this.errors.Append(line).Append('\n');
 					}
 
-					Match m = trackProgress.Match(line);
+					Match m = imageProgress.Match(line);
 					if(m.Success)
 					{
-						int total = int.Parse(m.Groups[2].Value);
-						if(total > 0)
-						{
-							int percent = int.Parse(m.Groups[1].Value) * 100 / total;
-							if(percent != this.lastPercent && this.ProgressUpdate != null)
-								this.ProgressUpdate(percent);
-							this.lastPercent = percent;
-						}
+						int percent = int.Parse(m.Groups[1].Value);
+						if(percent != this.lastPercent && this.ProgressUpdate != null)
+							this.ProgressUpdate(percent);
+						this.lastPercent = percent;
 					}
 				}
 			}
