@@ -157,7 +157,9 @@ namespace Tests
             bool added = false;
 
             new AlbumCreator().AddPhotosToAlbum(album, photos, true, new ProgressDialog(), a => added = true);
-            Ui.WaitUntil(() => added);
+            // The clash dialog runs its own loop on the worker, which disables this thread's windows
+            // from there; Mono's windows are not safe across threads, so this one waits unpumped.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => added, 30000));
 
             Assert.Equal(1, asked);
             Assert.Equal(inAlbum, album.Photos.Select(p => Path.GetFileName(p.Path)));
