@@ -109,15 +109,24 @@ namespace Tests
             Assert.Contains("Volume id: Our Holiday", Run("isoinfo", "-d -i " + image));
         }
 
-        [Fact]
-        public void AFailedWriteEndsInBurnFailed()
+        /// <summary>Holiday to burn with progress, to disc.iso in its folder; image is that path.</summary>
+        private static BurnInfo HolidayBurn(Progress progress, out string image)
         {
             string dir;
-            Progress progress = new Progress();
             BurnInfo bi = new BurnInfo();
             bi.RootAlbum = Holiday(out dir);
             bi.UpdateInterface = progress;
-            Environment.SetEnvironmentVariable("CDRECORD_STANDIN_IMAGE", Path.Combine(dir, "disc.iso"));
+            image = Path.Combine(dir, "disc.iso");
+            Environment.SetEnvironmentVariable("CDRECORD_STANDIN_IMAGE", image);
+            return bi;
+        }
+
+        [Fact]
+        public void AFailedWriteEndsInBurnFailed()
+        {
+            string image;
+            Progress progress = new Progress();
+            BurnInfo bi = HolidayBurn(progress, out image);
             Environment.SetEnvironmentVariable("CDRECORD_STANDIN_FAIL", "1");
             try
             {
@@ -131,21 +140,17 @@ namespace Tests
             {
                 Environment.SetEnvironmentVariable("CDRECORD_STANDIN_FAIL", null);
             }
-            Assert.False(File.Exists(Path.Combine(dir, "disc.iso")));
+            Assert.False(File.Exists(image));
         }
 
         [Fact]
         public void ACancelDuringTheWriteEndsInTheAbortMessage()
         {
-            string dir;
+            string image;
             Progress progress = new Progress();
-            BurnInfo bi = new BurnInfo();
-            bi.RootAlbum = Holiday(out dir);
-            bi.UpdateInterface = progress;
+            BurnInfo bi = HolidayBurn(progress, out image);
             // 8 MB, which the writer takes in at 5 MB/s while the image builder waits on the pipe.
-            File.WriteAllBytes(Path.Combine(dir, "b.jpg"), new byte[8 << 20]);
-            string image = Path.Combine(dir, "disc.iso");
-            Environment.SetEnvironmentVariable("CDRECORD_STANDIN_IMAGE", image);
+            File.WriteAllBytes(bi.RootAlbum.Photos[1].Path, new byte[8 << 20]);
 
             CdRecord burner = new CdRecord();
             Assert.True(burner.IsAvailable);
