@@ -146,7 +146,6 @@ namespace Tests
                 Ui.Find<TextBox>(f, "tbDest").Text = Dest;
                 Ui.Find<Button>(f, "bOK").PerformClick();
             });
-            new HTMLExportDialog(album).ShowDialog();
             // Mono raises no Idle inside a message box opened from DoEvents, so a timer finds it.
             System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer();
             poll.Tick += delegate
@@ -161,7 +160,9 @@ namespace Tests
                 box.BeginInvoke((MethodInvoker)box.Close);
             };
             poll.Start();
+            new HTMLExportDialog(album).ShowDialog();
             Ui.WaitUntil(() => reported);
+            poll.Dispose();
 
             Assert.True(onDialogThread);
             Assert.False(progressOpen);

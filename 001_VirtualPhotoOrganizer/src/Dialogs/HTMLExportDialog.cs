@@ -26,7 +26,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 		private Button bTextColor;
 		private ComboBox cbInterp;
 		private CheckBox cbDesc;
-		private WindowsFormsSynchronizationContext dialogThread;
+		private Control dialogThread;
 		private Container components;
 		private GroupBox gbPictures;
 		private Label lbBgColor;
@@ -90,8 +90,10 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void bOK_Click(object sender, EventArgs e)
 		{
-			// This dialog's handle is gone once the export ends, so its thread is kept this way.
-			dialogThread = new WindowsFormsSynchronizationContext();
+			// This dialog's handle is gone once the export ends, so a control of its own, made on
+			// this thread, takes the done message there.
+			dialogThread = new Control();
+			dialogThread.CreateControl();
 			HTMLExporter exporter = new HTMLExporter(Album.Photos, cbDesc.Checked, "en", new ProgressDialog(),
 				ExportDone);
 			string dest = tbDest.Text.Trim();
@@ -122,7 +124,11 @@ namespace VirtualPhotoOrganizer.Dialogs
 		/// </summary>
 		private void ExportDone(bool cancelled)
 		{
-			dialogThread.Post(delegate { MessageBox.Show(cancelled ? LsUserAbort : LsDone); }, null);
+			dialogThread.BeginInvoke((MethodInvoker)delegate
+				{
+					MessageBox.Show(cancelled ? LsUserAbort : LsDone);
+					dialogThread.Dispose();
+				});
 		}
 
 		private void InitializeComponent()
