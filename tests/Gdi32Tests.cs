@@ -67,6 +67,45 @@ namespace Tests {
             }
         }
 
+        [Theory]
+        [InlineData(PixelFormat.Format32bppArgb)]
+        [InlineData(PixelFormat.Format24bppRgb)]
+        public void ColorMatrixClampsWeightsAboveOneWithNoOffset(PixelFormat pf) {
+            using (HBITMAP bmp = Filled(1, 1, pf, Color.FromArgb(200, 100, 10))) {
+                // Red doubles to 400; green takes red and itself, 300.
+                bmp.ApplyColorMatrix(new[] {
+                    new[] { 2f, 1f, 0 }, new[] { 0, 1f, 0 }, new[] { 0, 0, 1f },
+                    new[] { 0f, 0, 0 }, new[] { 0f, 0, 0 } });
+
+                Assert.Equal(Color.FromArgb(255, 255, 10), Get(bmp, 0, 0));
+            }
+        }
+
+        [Fact]
+        public void A24BitBitmapOfOddWidthHasRowsPaddedAsGdiReadsThem() {
+            using (HBITMAP src = new HBITMAP(3, 2, PixelFormat.Format24bppRgb))
+            using (HBITMAP dst = new HBITMAP(3, 2, PixelFormat.Format32bppArgb)) {
+                for (int y = 0; y < 2; y++) {
+                    for (int x = 0; x < 3; x++) {
+                        Set(src, x, y, 100 * y, 50 * x, 7);
+                    }
+                }
+                HDC hdcSrc = HDC.FromBitmap(src), hdcDst = HDC.FromBitmap(dst);
+
+                hdcDst.BitBlt(hdcSrc, new Rectangle(0, 0, 3, 2), 0, 0);
+
+                Bitmap back = src.GetGdiPlusBitmap();
+                for (int y = 0; y < 2; y++) {
+                    for (int x = 0; x < 3; x++) {
+                        Assert.Equal(Color.FromArgb(100 * y, 50 * x, 7), Get(dst, x, y));
+                        Assert.Equal(Color.FromArgb(100 * y, 50 * x, 7).ToArgb(), back.GetPixel(x, y).ToArgb());
+                    }
+                }
+                hdcSrc.Dispose();
+                hdcDst.Dispose();
+            }
+        }
+
         #endregion
 
         #region HDC

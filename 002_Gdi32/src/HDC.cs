@@ -5,11 +5,12 @@ using System.Drawing.Imaging;
 
 namespace Gdi32 {
     /// <summary>
-    /// Wraps either a window DC or a memory DC. A non-zero hWnd marks the window kind and selects
-    /// ReleaseDC over DeleteDC on disposal.
+    /// Wraps either a window DC or a memory DC. windowDC marks the window kind, including the
+    /// screen DC of a zero hWnd, and selects ReleaseDC over DeleteDC on disposal.
     /// </summary>
     public sealed class HDC : HGDIOBJ, IDisposable {
         private IntPtr hWnd;
+        private bool windowDC;
         private IntPtr oldBmp;
         private HGDIOBJ selBmp;
 
@@ -22,6 +23,7 @@ namespace Gdi32 {
             HDC res = new HDC();
             res.Handle = NativeFunctions.GetDC(hwnd);
             res.hWnd = hwnd;
+            res.windowDC = true;
 
             NativeFunctions.SetStretchBltMode(res.Handle, 3);
 
@@ -49,7 +51,7 @@ namespace Gdi32 {
 
         private void Dispose(bool disposing){
             if (Handle != IntPtr.Zero) {
-                if (hWnd != IntPtr.Zero) { //window DC
+                if (windowDC) { //window DC
                     NativeFunctions.ReleaseDC (hWnd, Handle);
                     hWnd = IntPtr.Zero;
                 } else {
@@ -62,6 +64,9 @@ namespace Gdi32 {
                 }
 
             }
+            if (selBmp != null) {
+                selBmp.OnDispose -= new HGDIOBJ.DisposeDelegate(selBmp_OnDispose);
+            }
             selBmp = null;
             Handle = IntPtr.Zero;
             Disposed = true;
@@ -72,9 +77,12 @@ namespace Gdi32 {
 
         public HGDIOBJ SelectBitmap(HGDIOBJ hgdiobj) {
             HGDIOBJ old = HGDIOBJ.FromHandle(Gdi32.NativeFunctions.SelectObject(Handle, hgdiobj.Handle));
+            if (selBmp != null) {
+                selBmp.OnDispose -= new HGDIOBJ.DisposeDelegate(selBmp_OnDispose);
+            }
             selBmp = hgdiobj;
             // When the selected bitmap is disposed, the original bitmap is selected back into this
-            // DC.
+            // DC; the bitmap selected before it no longer does that.
             selBmp.OnDispose += new HGDIOBJ.DisposeDelegate(selBmp_OnDispose);
             return old;
         }

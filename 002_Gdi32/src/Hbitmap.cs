@@ -39,9 +39,9 @@ namespace Gdi32 {
             NativeFunctions.RtlMoveMemory(bits.ToPointer(), src.bits.ToPointer(), (uint)(rowStride * height));
         }
         /// <summary>
-        /// Writes dest rows in order while reading src rows from the end. Each row is read forward,
-        /// then src steps back two rows: the one just read and the one above it. length must equal
-        /// height * rowStride.
+        /// Writes dest rows in order while reading src rows from the end. Each row is read forward
+        /// and both sides skip its padding, then src steps back two rows: the one just read and the
+        /// one above it. Both sides have rows of rowStride bytes; length must equal height * rowStride.
         /// </summary>
         private unsafe void CopyMemoryReversed(byte* dest, byte* src, uint length) {
             src += length;
@@ -54,6 +54,8 @@ namespace Gdi32 {
                     dest += bytesPerPixel;
                     src += bytesPerPixel;
                 }
+                dest += rowStride - width * bytesPerPixel;
+                src += rowStride - width * bytesPerPixel;
                 src -= rowStride;
             }
         }
@@ -105,8 +107,9 @@ namespace Gdi32 {
             bmi.biClrImportant = 0; //all colors are important!	(otherwise we could set this as of MSDN)
             bmi.biClrImportant = 0; //all color are important
 
-            // Example: width 10 at 32bpp gives 40 bytes per row.
-            rowStride = width * bytesPerPixel;
+            // Rows are padded to a multiple of 4 bytes: width 10 at 32bpp gives 40 bytes per row,
+            // width 3 at 24bpp gives 12.
+            rowStride = (width * bytesPerPixel + 3) / 4 * 4;
 
             //create the DIB section
             Handle = NativeFunctions.CreateDIBSection(IntPtr.Zero, ref bmi, 0, out bits, IntPtr.Zero, 0); //0 = DIB_RGB_COLORS
@@ -165,15 +168,16 @@ namespace Gdi32 {
             float[] w = cm[4];
             bool bCheckRBounds = false, bCheckGBounds = false, bCheckBBounds = false;
             // Clamping is decided once per channel, not per pixel. A channel is clamped to 0..255
-            // only when its offset is non-zero or one of its cross-channel weights is negative.
-            // Example: an offset of 0.1 adds 25.5, so red 240 becomes 265.5 and is clamped to 255.
-            if (w[0] != 0 || y[0] < 0 || z[0] < 0) {
+            // only when its offset is non-zero, one of its weights is negative or its weights add
+            // up to more than one. Example: an offset of 0.1 adds 25.5, so red 240 becomes 265.5
+            // and is clamped to 255.
+            if (w[0] != 0 || x[0] < 0 || y[0] < 0 || z[0] < 0 || x[0] + y[0] + z[0] > 1) {
                 bCheckRBounds = true;
             }
-            if (w[1] != 0 || x[1] < 0 || z[1] < 0) {
+            if (w[1] != 0 || x[1] < 0 || y[1] < 0 || z[1] < 0 || x[1] + y[1] + z[1] > 1) {
                 bCheckGBounds = true;
             }
-            if (w[2] != 0 || x[2] < 0 || y[2] < 0) {
+            if (w[2] != 0 || x[2] < 0 || y[2] < 0 || z[2] < 0 || x[2] + y[2] + z[2] > 1) {
                 bCheckBBounds = true;
             }
 
@@ -221,13 +225,13 @@ namespace Gdi32 {
             float[] w = cm[4];
             bool bCheckRBounds = false, bCheckGBounds = false, bCheckBBounds = false;
             // Same per-channel clamping rule as the 24-bit path.
-            if (w[0] != 0 || y[0] < 0 || z[0] < 0) {
+            if (w[0] != 0 || x[0] < 0 || y[0] < 0 || z[0] < 0 || x[0] + y[0] + z[0] > 1) {
                 bCheckRBounds = true;
             }
-            if (w[1] != 0 || x[1] < 0 || z[1] < 0) {
+            if (w[1] != 0 || x[1] < 0 || y[1] < 0 || z[1] < 0 || x[1] + y[1] + z[1] > 1) {
                 bCheckGBounds = true;
             }
-            if (w[2] != 0 || x[2] < 0 || y[2] < 0) {
+            if (w[2] != 0 || x[2] < 0 || y[2] < 0 || z[2] < 0 || x[2] + y[2] + z[2] > 1) {
                 bCheckBBounds = true;
             }
 
