@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -19,6 +20,17 @@ namespace Tests
     /// </summary>
     public class AlbumTests
     {
+        /// <summary>Keeps the maximum and the last position of each phase.</summary>
+        private class Progress : IProgressUpdate
+        {
+            public List<int[]> Phases = new List<int[]>();
+            public event CancelProcessDelegate CancelProcess;
+            public IAsyncResult BeginInvokeMaxUpdate(int max, string message) { Phases.Add(new[] { max, 0 }); return null; }
+            public IAsyncResult BeginInvokeProcessFinished() { return null; }
+            public IAsyncResult BeginInvokeProgressUpdate(int pos) { Phases[Phases.Count - 1][1] = pos; return null; }
+            public void ShowProgressDialog() { }
+        }
+
         private static Album NewAlbum(string dir, string name, int photos)
         {
             Album a = new Album(name, Path.Combine(dir, name + ".epga"));
@@ -122,12 +134,14 @@ namespace Tests
 
         /// <summary>
         /// Two of three photos clash with files already in the album; with "use this" checked the
-        /// first answer serves the whole batch. Only the originals of copied photos are deleted,
-        /// and the photos already there keep their own thumbnails.
+        /// first answer serves the whole batch, and a closed dialog (no button) skips. Only the
+        /// originals of copied photos are deleted, the photos already there keep their own
+        /// thumbnails, and each phase of the progress ends at its maximum.
         /// </summary>
         [Theory]
         [InlineData("bRename", new[] { "a.jpg", "b.jpg", "a_1.jpg", "b_1.jpg", "c.jpg" }, new string[0])]
         [InlineData("bSkip", new[] { "a.jpg", "b.jpg", "c.jpg" }, new[] { "a.jpg", "b.jpg" })]
+        [InlineData(null, new[] { "a.jpg", "b.jpg", "c.jpg" }, new[] { "a.jpg", "b.jpg" })]
         public void NameClash_AnswerDecidesNameAndWhichOriginalsAreDeleted(string button, string[] inAlbum, string[] originalsKept)
         {
             string src = Ui.TempDir();
@@ -152,11 +166,19 @@ namespace Tests
             {
                 asked++;
                 Ui.Find<CheckBox>(f, "cbUseThis").Checked = true;
-                Ui.Find<Button>(f, button).PerformClick();
+                if (button == null)
+                {
+                    f.Close();
+                }
+                else
+                {
+                    Ui.Find<Button>(f, button).PerformClick();
+                }
             });
             bool added = false;
+            Progress progress = new Progress();
 
-            new AlbumCreator().AddPhotosToAlbum(album, photos, true, new ProgressDialog(), a => added = true);
+            new AlbumCreator().AddPhotosToAlbum(album, photos, true, progress, a => added = true);
             // The clash dialog runs its own loop on the worker, which disables this thread's windows
             // from there; Mono's windows are not safe across threads, so this one waits unpumped.
             Assert.True(System.Threading.SpinWait.SpinUntil(() => added, 30000));
@@ -166,14 +188,54 @@ namespace Tests
             Assert.Equal(originalsKept, Directory.GetFiles(src).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(inAlbum.Length, album.Photos.Select(p => p.Thumbnail).Distinct().Count());
             Assert.Equal(thumbOfA, File.ReadAllBytes(album.Photos[0].Thumbnail));
+            Assert.Equal(3, progress.Phases.Count);
+            Assert.All(progress.Phases, p => Assert.Equal(p[0], p[1]));
         }
 
         [Fact]
+        public void AddPhotos_ACopyThatFailsIsReportedAndItsOriginalKept()
+        {
+            string src = Ui.TempDir();
+            Album album = NewAlbum(Ui.TempDir(), "Trips", 0);
+            PhotoCollection photos = new PhotoCollection();
+            foreach (string name in new[] { "locked.jpg", "free.jpg" })
+            {
+                photos.Add(new VirtualPhotoOrganizer.Photo.Photo(Ui.WritePhoto(Path.Combine(src, name), 20, 20, Color.Red), "", name, "", DateTime.Now));
+            }
+            bool reported = false, added = false;
+            Ui.Answer("MessageBoxForm", f =>
+            {
+                reported = true;
+                f.Close();
+            });
+
+            using (new FileStream(photos[0].Path, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                new AlbumCreator().AddPhotosToAlbum(album, photos, true, new Progress(), a => added = true);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => added, 30000));
+            }
+
+            Assert.True(reported);
+            Assert.Equal(new[] { "free.jpg" }, album.Photos.Select(p => Path.GetFileName(p.Path)));
+            Assert.Equal(new[] { "locked.jpg" }, Directory.GetFiles(src).Select(Path.GetFileName));
+        }
+
+        /// <summary>
+        /// A click on the album that is already selected does not keep the next album opened from
+        /// a file from being shown; deleting the last album leaves none selected.
+        /// </summary>
+        [Fact]
         public void OpenAlbum_ListsPhotos_AndDeleteRemovesItsFiles()
         {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VirtualPhotoOrganizer", "RootAlbum.epga"));
             MainForm form = ShownMainForm();
             AlbumsPane pane = Ui.Find<AlbumsPane>(form, "albumsPane");
+            TreeView tree = Ui.Find<TreeView>(pane, "tvAlbums");
             Album album = NewAlbum(Ui.TempDir(), "Trips", 2);
+            pane.OpenAlbumFromFile(NewAlbum(Ui.TempDir(), "Other", 1));
+            Rectangle other = tree.SelectedNode.Bounds;
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, other.X + 2, other.Y + 2, 0) });
 
             pane.OpenAlbumFromFile(Album.FromFile(album.AlbumPath));
 
@@ -187,6 +249,13 @@ namespace Tests
             Assert.Empty(list.Items);
             Assert.False(Directory.Exists(Path.GetDirectoryName(album.AlbumPath)));
             Assert.DoesNotContain(album.AlbumPath, pane.RootAlbum.Albums.Select(a => a.AlbumPath));
+
+            tree.SelectedNode = tree.Nodes[0];
+            Ui.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Yes);
+            pane.DeleteAlbum();
+
+            Assert.Empty(tree.Nodes);
+            Assert.Null(pane.SelectedAlbum);
             form.Close();
         }
 

@@ -122,7 +122,10 @@ namespace Tests
         public void CropsAreRelativeToTheCurrentCropAndSaveThatPart()
         {
             VPOBitmap bitmap = new VPOBitmap(this.WritePhoto(8, 6, At));
+            bitmap.ZoomRect = new Rectangle(0, 0, 8, 6);
             bitmap.Crop(new Rectangle(2, 1, 5, 4));
+            // The whole image was shown, so the whole crop is shown now.
+            Assert.Equal(new Rectangle(2, 1, 5, 4), bitmap.ZoomRect);
             bitmap.Crop(new Rectangle(1, 1, 3, 2));
 
             Assert.Equal(new Size(3, 2), new Size(bitmap.Width, bitmap.Height));
@@ -164,6 +167,16 @@ namespace Tests
             using (Bitmap saved = bitmap.GetImageForSaving())
             {
                 AssertPixels(saved, 6, 4, (x, y) => x >= 1 && x <= 2 && y <= 1 ? Color.FromArgb(35, 35, 35) : Color.FromArgb(200, 30, 40));
+            }
+
+            // The second resize starts again from the file, and the fix is made on it again.
+            bitmap.Resize(6, 4, InterpolationMode.NearestNeighbor);
+            bitmap.Resize(12, 8, InterpolationMode.NearestNeighbor);
+            using (Bitmap saved = bitmap.GetImageForSaving())
+            {
+                Assert.Equal(new Size(12, 8), saved.Size);
+                Assert.Equal(Color.FromArgb(35, 35, 35).ToArgb(), saved.GetPixel(3, 1).ToArgb());
+                Assert.Equal(Color.FromArgb(200, 30, 40).ToArgb(), saved.GetPixel(9, 6).ToArgb());
             }
         }
 

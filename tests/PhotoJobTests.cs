@@ -86,6 +86,19 @@ namespace Tests
             // The buffer is drawn 1:1 into the client area; a larger one would be squashed into it.
             Assert.Equal(show.ClientSize, ((Bitmap)Field(show, "buffer")).Size);
             show.Close();
+
+            // A photo whose file is gone is reported, and the window still closes.
+            File.Delete(a.Photos[0].Path);
+            bool reported = false;
+            Ui.Answer("MessageBoxForm", f =>
+            {
+                reported = true;
+                f.Close();
+            });
+            show = new SlideShow(a.Photos, 0);
+            show.Show();
+            Assert.True(reported);
+            show.Close();
         }
 
         [Fact]

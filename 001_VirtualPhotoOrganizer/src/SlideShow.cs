@@ -36,6 +36,8 @@ namespace VirtualPhotoOrganizer {
 
         //currently displayed photo
         Image photo;
+        //set while Leave has stopped the running slideshow, so Enter starts it again
+        bool stoppedOnLeave;
         //collection of photos to display in slideshow
         PhotoCollection Photos;
 
@@ -136,15 +138,17 @@ namespace VirtualPhotoOrganizer {
 
         /// <summary>
         /// Shows the cursor again, since a hover may have hidden it. The graphics contexts are
-        /// disposed before the bitmap they draw into.
+        /// disposed before the bitmap they draw into; they exist only once a photo was drawn.
         /// </summary>
         private void SlideShow_Closed(object sender, EventArgs e) {
             Cursor.Show();
 
             BlackBrush.Dispose();
-            grHwnd.Dispose();
-            grBuffer.Dispose();
-            buffer.Dispose();
+            if (grHwnd != null) {
+                grHwnd.Dispose();
+                grBuffer.Dispose();
+                buffer.Dispose();
+            }
 
             if (photo != null) {
                 photo.Dispose();
@@ -152,7 +156,8 @@ namespace VirtualPhotoOrganizer {
         }
 
         private void SlideShow_Enter(object sender, EventArgs e) {
-            if (timer.Enabled) {
+            if (stoppedOnLeave) {
+                stoppedOnLeave = false;
                 timer.Start();
             }
         }
@@ -165,6 +170,7 @@ namespace VirtualPhotoOrganizer {
             Cursor.Show();
             if (timer.Enabled) {
                 timer.Stop();
+                stoppedOnLeave = true;
             }
         }
 
@@ -219,7 +225,15 @@ namespace VirtualPhotoOrganizer {
                 photo.Dispose();
             }
             //load the new photo
-            photo = Image.FromFile(p.Path);
+            try {
+                photo = Image.FromFile(p.Path);
+            }
+            catch (Exception e) {
+                // A photo that can not be loaded, e.g. its file was removed from disk, is reported
+                // and not drawn.
+                photo = null;
+                MessageBox.Show(e.Message);
+            }
         }
 
         //show next photo and loop around if reached the end

@@ -238,6 +238,11 @@ namespace VirtualPhotoOrganizer.Controls
                     }
                     DeleteAlbum(SelAlbum);
                     tvAlbums.SelectedNode.Remove();
+                    // With no node left to select, no AfterSelect comes to clear SelAlbum.
+                    if (tvAlbums.SelectedNode == null)
+                    {
+                        SelAlbum = null;
+                    }
                     AdjustButtons();
                 }
             }
@@ -1070,13 +1075,15 @@ namespace VirtualPhotoOrganizer.Controls
             if (e.Clicks == 1)
             {
                 // This handler already sets SelAlbum itself, so the AfterSelect raised by the next
-                // line is told to skip its own update once.
+                // line is told to skip its own update once. When the selection does not change, no
+                // AfterSelect comes, and the flag is cleared right after.
                 DontUpdateSelAlbum = true;
                 CurrMPos.X = e.X;
                 CurrMPos.Y = e.Y;
                 CurrMPos = tvAlbums.PointToClient(CurrMPos);
                 CurrMPos = tvAlbums.PointToScreen(CurrMPos);
                 tvAlbums.SelectedNode = tvAlbums.GetNodeAt(CurrMPos);
+                DontUpdateSelAlbum = false;
                 // Clicking empty space leaves SelectedNode null, and reading Tag throws. SelAlbum
                 // then becomes null, which disables the album items in the context menu.
                 try

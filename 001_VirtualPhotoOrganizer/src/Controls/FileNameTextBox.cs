@@ -56,6 +56,13 @@ namespace VirtualPhotoOrganizer.Controls
 			base.OnKeyPress(e);
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				TtCharInfo.Dispose();
+			base.Dispose(disposing);
+		}
+
 		/// <summary>
 		///     Characters that are treated as invalid
 		/// </summary>

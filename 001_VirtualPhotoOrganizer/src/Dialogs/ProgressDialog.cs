@@ -142,8 +142,7 @@ namespace VirtualPhotoOrganizer.Dialogs
 
 		private void ProgressUpdate(int pos)
 		{
-			// Some callers count past the maximum they set (e.g. skipped photos), so the bar stops
-			// at its end.
+			// A position past the maximum stops the bar at its end.
 			pbProgress.Value = Math.Min(Math.Max(pos, 0), pbProgress.Maximum);
 		}
 	}

@@ -39,10 +39,16 @@ namespace VirtualPhotoOrganizer.Photo
                 image.Width, image.Height);
             g.DrawImage(image, rect);
 
-            bitmap.Save(destPath, ImageFormat.Png);
-            g.Dispose();
-            bitmap.Dispose();
-            image.Dispose();
+            try
+            {
+                bitmap.Save(destPath, ImageFormat.Png);
+            }
+            finally
+            {
+                g.Dispose();
+                bitmap.Dispose();
+                image.Dispose();
+            }
         }
 
         public void CreateThumbnailWoBorders(string srcPath, string destPath)
@@ -102,9 +108,15 @@ namespace VirtualPhotoOrganizer.Photo
             }
 
             Image rimage = Resize(image, imageWidth, imageHeight, interpolationMode);
-            JpgSaver.SaveJpeg(destPath, rimage, quality);
-            rimage.Dispose();
-            image.Dispose();
+            try
+            {
+                JpgSaver.SaveJpeg(destPath, rimage, quality);
+            }
+            finally
+            {
+                rimage.Dispose();
+                image.Dispose();
+            }
         }
 
         public Bitmap Rotate(Bitmap image, RotateFlipType flipType)

@@ -182,9 +182,9 @@ namespace VirtualPhotoOrganizer.Photo
             this.CropRect.Y += cropArea.Top;
             this.CropRect.Width = cropArea.Width;
             this.CropRect.Height = cropArea.Height;
+            this.AdjustZoomRect();
             this._ImageRect.Width = this.CropRect.Width;
             this._ImageRect.Height = this.CropRect.Height;
-            this.AdjustZoomRect();
             this.RedrawImage = true;
             this._Cropping = false;
         }
@@ -193,6 +193,9 @@ namespace VirtualPhotoOrganizer.Photo
         {
             this._Image.Dispose();
             this.OrigImage.Dispose();
+            this.hdcWorkingImage.Dispose();
+            this.hdcOrigImage.Dispose();
+            this.BrSelectionFrame.Dispose();
         }
 
         /// <summary>
@@ -244,6 +247,7 @@ namespace VirtualPhotoOrganizer.Photo
                 System.Drawing.Region region = new System.Drawing.Region(new System.Drawing.Rectangle(0, 0, this._PhotoBounds.Width, this._PhotoBounds.Height));
                 region.Exclude(this._ImgCropRect);
                 graphics.FillRegion(this.BrSelectionFrame, region);
+                region.Dispose();
                 graphics.Dispose();
             }
             if (this._AntiRedEyePreview)
@@ -286,7 +290,9 @@ namespace VirtualPhotoOrganizer.Photo
         {
             Gdi32.HBITMAP image = this.Resizer.Crop(this.hdcOrigImage, this.CropRect, this.OrigImage.PixelFormat);
             this.ApplyChanges(image);
-            return image.GetGdiPlusBitmap();
+            System.Drawing.Bitmap bitmap = image.GetGdiPlusBitmap();
+            image.Dispose();
+            return bitmap;
         }
 
         public void InvertImage()
@@ -411,11 +417,13 @@ namespace VirtualPhotoOrganizer.Photo
             this.ResizeCropRect(this.ScaleW, this.ScaleH, false);
             this.ResizeZoomRect(this.ScaleW, this.ScaleH, false);
             System.Drawing.Bitmap image;
-            // After an earlier resize the image is reloaded from disk, so repeated resizes always
-            // start from the full-quality file and not from an already scaled copy.
+            // After an earlier resize the original is reloaded from disk with its red-eye fixes, so
+            // repeated resizes always start from the full-quality file and not from an already
+            // scaled copy.
             if (this.Resized)
             {
-                image = this.LoadOrigImageFromDisk();
+                this.LoadOriginalImage();
+                image = this.OrigImage.GetGdiPlusBitmap();
             }
             else
             {

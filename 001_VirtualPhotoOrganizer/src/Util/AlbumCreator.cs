@@ -104,12 +104,22 @@ namespace VirtualPhotoOrganizer.Util
                     {
                         if (!File.Exists(albumDir + Path.DirectorySeparatorChar + src))
                         {
-                            File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
+                            // A copy that fails is reported, and the photo is skipped so its
+                            // original is kept.
+                            try
+                            {
+                                File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
 
-                            Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
-                                                            photo.Title, photo.Description, photo.TimeTaken));
+                                Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
+                                                                photo.Title, photo.Description, photo.TimeTaken));
 
-                            newPhotos.Add(Album.Photos[Album.Photos.Count - 1]);
+                                newPhotos.Add(Album.Photos[Album.Photos.Count - 1]);
+                            }
+                            catch (Exception e)
+                            {
+                                MessageBox.Show(e.Message);
+                                t_skipped.Add(count);
+                            }
 
                         }
                         else
@@ -140,8 +150,8 @@ namespace VirtualPhotoOrganizer.Util
 
                             }
 
-                            // Any result other than Retry, Yes or No adds nothing and does not
-                            // mark the photo as skipped, so its original is still deleted later.
+                            // Any result other than Retry or Yes, such as a closed dialog, adds
+                            // nothing and marks the photo as skipped, so its original is kept.
                             switch (res)
                             {
                                 case DialogResult.Retry:
@@ -157,31 +167,48 @@ namespace VirtualPhotoOrganizer.Util
                                                 + '_' + t_num.ToString() + info.Extension;
                                         }
 
-                                        File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
-                                        dest = thumbPref + Path.GetFileNameWithoutExtension(src) + ".png";
+                                        try
+                                        {
+                                            File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
+                                            dest = thumbPref + Path.GetFileNameWithoutExtension(src) + ".png";
 
-                                        Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
-                                                                    photo.Title  + '_' +  t_num.ToString(), photo.Description, photo.TimeTaken));
+                                            Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
+                                                                        photo.Title  + '_' +  t_num.ToString(), photo.Description, photo.TimeTaken));
 
-                                        newPhotos.Add(Album.Photos[Album.Photos.Count - 1]);
+                                            newPhotos.Add(Album.Photos[Album.Photos.Count - 1]);
+                                        }
+                                        catch (Exception e)
+                                        {
+                                            MessageBox.Show(e.Message);
+                                            t_skipped.Add(count);
+                                        }
                                     }
                                     break;
 
                                 case DialogResult.Yes:
 
-                                    // Removes the old album entry with that path before
-                                    // overwriting, so the album does not list the file twice.
-                                    DeletePhotoFromAlbum(this.Album, albumDir + Path.DirectorySeparatorChar + src);
+                                    try
+                                    {
+                                        File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
 
-                                    File.Copy(photo.Path, albumDir + Path.DirectorySeparatorChar + src, true);
+                                        // Removes the old album entry with that path once the file
+                                        // is overwritten, so the album does not list the file twice.
+                                        DeletePhotoFromAlbum(this.Album, albumDir + Path.DirectorySeparatorChar + src);
 
-                                    Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
-                                                        photo.Title, photo.Description, photo.TimeTaken));
+                                        Album.Photos.Add(new VirtualPhotoOrganizer.Photo.Photo(albumDir + Path.DirectorySeparatorChar + src, dest,
+                                                            photo.Title, photo.Description, photo.TimeTaken));
 
-                                    newPhotos.Add(Album.Photos[Album.Photos.Count - 1]);
+                                        newPhotos.Add(Album.Photos[Album.Photos.Count - 1]);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        MessageBox.Show(e.Message);
+                                        t_skipped.Add(count);
+                                    }
                                     break;
 
                                 case DialogResult.No:
+                                default:
                                     t_skipped.Add(count);
                                     break;
                             }
@@ -238,13 +265,20 @@ namespace VirtualPhotoOrganizer.Util
 
             count = 0;
 
-            // The maximum is the full batch size, while the loop runs only over newly added
-            // photos.
-            ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsThumb);
+            // The loop runs only over newly added photos, so they are the maximum. A thumbnail
+            // that can not be made is reported and the next one goes ahead.
+            ProgUpdate.BeginInvokeMaxUpdate(newPhotos.Count, LsThumb);
 
             foreach (Photo.Photo phot in newPhotos)
             {
-                resizer.CreateThumbnail(phot.Path, phot.Thumbnail);
+                try
+                {
+                    resizer.CreateThumbnail(phot.Path, phot.Thumbnail);
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show(e.Message);
+                }
 
                 count = count + 1;
 
@@ -262,9 +296,9 @@ namespace VirtualPhotoOrganizer.Util
             {
                 bool t_skip = false;
 
-                // Total excludes skipped photos, but count advances for every photo, so the bar
-                // can reach past this maximum.
-                ProgUpdate.BeginInvokeMaxUpdate(Photos.Count - t_skipped.Count, LsDeleting);
+                // count advances for every photo, skipped ones included, so all of them are the
+                // maximum.
+                ProgUpdate.BeginInvokeMaxUpdate(Photos.Count, LsDeleting);
 
                 count = 0;
 

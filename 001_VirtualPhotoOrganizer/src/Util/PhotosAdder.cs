@@ -177,12 +177,12 @@ namespace VirtualPhotoOrganizer.Util
             PhotoCollection photos = new PhotoCollection();
             foreach (string path in files)
             {
-                // A folder path is expanded into its photos and then also goes through the
-                // extension switch below; a folder whose name ends in an image extension would be
-                // added as a photo as well.
+                // A folder path is expanded into its photos and skips the extension switch below,
+                // so a folder whose name ends in an image extension is not added as a photo.
                 if (Directory.Exists(path))
                 {
                     photos.AddRange(GetPhotos(new DirectoryInfo(path), true));
+                    continue;
                 }
                 FileInfo fileInf = new FileInfo(path);
                 switch (fileInf.Extension.ToLower())

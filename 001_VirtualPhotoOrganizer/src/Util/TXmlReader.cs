@@ -30,7 +30,7 @@ namespace VirtualPhotoOrganizer.Util {
                 if ((XmlText[i] == '<') && (i != XmlText.Length - 1) && (XmlText[i + 1] != '/') && (XmlText[i + 1] != '?')) {      // if '<';   '<'!=last elem; [i+1]!='/'; not root-node.
                     int j = 0;
                     // Reads up to the next '>', so attributes become part of the listed name.
-                    while (XmlText[(i + j) + 1] != '>') {         // jump forward until reaching '>'
+                    while ((i + j) + 1 < XmlText.Length && XmlText[(i + j) + 1] != '>') {         // jump forward until reaching '>' or the end
                         if (i + j == XmlText.Length)                // exit if end of file is reached.
                             break;
                         j++;
