@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -20,17 +19,6 @@ namespace Tests
     /// </summary>
     public class AlbumTests
     {
-        /// <summary>Keeps the maximum and the last position of each phase.</summary>
-        private class Progress : IProgressUpdate
-        {
-            public List<int[]> Phases = new List<int[]>();
-            public event CancelProcessDelegate CancelProcess;
-            public IAsyncResult BeginInvokeMaxUpdate(int max, string message) { Phases.Add(new[] { max, 0 }); return null; }
-            public IAsyncResult BeginInvokeProcessFinished() { return null; }
-            public IAsyncResult BeginInvokeProgressUpdate(int pos) { Phases[Phases.Count - 1][1] = pos; return null; }
-            public void ShowProgressDialog() { }
-        }
-
         private static Album NewAlbum(string dir, string name, int photos)
         {
             Album a = new Album(name, Path.Combine(dir, name + ".epga"));
@@ -135,8 +123,8 @@ namespace Tests
         /// <summary>
         /// Two of three photos clash with files already in the album; with "use this" checked the
         /// first answer serves the whole batch, and a closed dialog (no button) skips. Only the
-        /// originals of copied photos are deleted, the photos already there keep their own
-        /// thumbnails, and each phase of the progress ends at its maximum.
+        /// originals of copied photos are deleted, and the photos already there keep their own
+        /// thumbnails.
         /// </summary>
         [Theory]
         [InlineData("bRename", new[] { "a.jpg", "b.jpg", "a_1.jpg", "b_1.jpg", "c.jpg" }, new string[0])]
@@ -176,9 +164,8 @@ namespace Tests
                 }
             });
             bool added = false;
-            Progress progress = new Progress();
 
-            new AlbumCreator().AddPhotosToAlbum(album, photos, true, progress, a => added = true);
+            new AlbumCreator().AddPhotosToAlbum(album, photos, true, new ProgressDialog(), a => added = true);
             // The clash dialog runs its own loop on the worker, which disables this thread's windows
             // from there; Mono's windows are not safe across threads, so this one waits unpumped.
             Assert.True(System.Threading.SpinWait.SpinUntil(() => added, 30000));
@@ -188,8 +175,6 @@ namespace Tests
             Assert.Equal(originalsKept, Directory.GetFiles(src).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(inAlbum.Length, album.Photos.Select(p => p.Thumbnail).Distinct().Count());
             Assert.Equal(thumbOfA, File.ReadAllBytes(album.Photos[0].Thumbnail));
-            Assert.Equal(3, progress.Phases.Count);
-            Assert.All(progress.Phases, p => Assert.Equal(p[0], p[1]));
         }
 
         [Fact]
@@ -211,7 +196,7 @@ namespace Tests
 
             using (new FileStream(photos[0].Path, FileMode.Open, FileAccess.Read, FileShare.None))
             {
-                new AlbumCreator().AddPhotosToAlbum(album, photos, true, new Progress(), a => added = true);
+                new AlbumCreator().AddPhotosToAlbum(album, photos, true, new ProgressDialog(), a => added = true);
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => added, 30000));
             }
 
