@@ -212,7 +212,7 @@ namespace Tests
         [Fact]
         public void OpenAlbum_ListsPhotos_AndDeleteRemovesItsFiles()
         {
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "VirtualPhotoOrganizer", "RootAlbum.epga"));
+            File.Delete(RootAlbum.GetRootAlbum().AlbumPath);
             MainForm form = ShownMainForm();
             AlbumsPane pane = Ui.Find<AlbumsPane>(form, "albumsPane");
             TreeView tree = Ui.Find<TreeView>(pane, "tvAlbums");
