@@ -35,7 +35,7 @@ case "${1:-build}" in
 	start)
 		build
 		# From the exe's folder, where the cmd.exe stand-in must be found.
-		cd 001_VirtualPhotoOrganizer/bin
+		cd VirtualPhotoOrganizer/bin
 		exec mono VirtualPhotoOrganizer.exe
 		;;
 esac
