@@ -143,23 +143,23 @@ namespace VirtualPhotoOrganizer.Burning
 			string line;
 
 			StringCollection driveNames = new StringCollection();
-			Regex rocd = new Regex("CD-ROM", RegexOptions.IgnoreCase);
+			Regex cdRom = new Regex("CD-ROM", RegexOptions.IgnoreCase);
 			while((line = this.cdrecord.StandardOutput.ReadLine()) != null)
 			{
-				if(rocd.IsMatch(line))
+				if(cdRom.IsMatch(line))
 				{
 					// The device address is the text between the first and second tab of a scanbus
 					// line; lines without both tabs are dropped.
-					int commaIndex = line.IndexOf('\t', 0);
-					int commaIndex2 = -1;
-					if(commaIndex>-1)
+					int start = line.IndexOf('\t', 0);
+					int end = -1;
+					if(start>-1)
 					{
-						commaIndex +=1;
-						commaIndex2 = line.IndexOf('\t', commaIndex);
+						start +=1;
+						end = line.IndexOf('\t', start);
 					}
-					if(commaIndex2 > -1)
+					if(end > -1)
 					{
-						this.scsiIDs.Add(line.Substring(commaIndex, commaIndex2-commaIndex));
+						this.scsiIDs.Add(line.Substring(start, end-start));
 						driveNames.Add(line);
 					}
 				}
@@ -178,31 +178,31 @@ namespace VirtualPhotoOrganizer.Burning
 				}
 				else
 				{
-					string line2 = driveNames[i];
+					string driveLine = driveNames[i];
 
 					// The display name is built from the quoted vendor text up to its first space,
 					// plus the following quoted product field when present.
-					int commaIndex = line2.IndexOf(@"'", 0);
-					int commaIndex2 = -1;
-					if(commaIndex>-1)
+					int start = driveLine.IndexOf(@"'", 0);
+					int end = -1;
+					if(start>-1)
 					{
-						commaIndex +=1;
-						commaIndex2 = line2.IndexOf(@" ", commaIndex);
+						start +=1;
+						end = driveLine.IndexOf(@" ", start);
 					}
-					if(commaIndex2 > -1)
+					if(end > -1)
 					{
-						driveNames[i] = line2.Substring(commaIndex, commaIndex2-commaIndex);
+						driveNames[i] = driveLine.Substring(start, end-start);
 						
-						commaIndex = line2.IndexOf(@"' '", commaIndex2);
-						commaIndex2 = -1;
-						if(commaIndex>-1)
+						start = driveLine.IndexOf(@"' '", end);
+						end = -1;
+						if(start>-1)
 						{
-							commaIndex += 2;
-							commaIndex2 = line2.IndexOf(@"' '", commaIndex+=1);
+							start += 2;
+							end = driveLine.IndexOf(@"' '", start+=1);
 						}
-						if(commaIndex2 > -1)
+						if(end > -1)
 						{
-							driveNames[i] += ' '+line2.Substring(commaIndex, commaIndex2-commaIndex);
+							driveNames[i] += ' '+driveLine.Substring(start, end-start);
 						}
 					}					
 				}
@@ -221,7 +221,7 @@ namespace VirtualPhotoOrganizer.Burning
 			this.cdrecord.StartInfo.Arguments = "-prcap -dev=" + scsiID;
 			string line;
 
-			Regex bc = new Regex("Does write CD-R media", RegexOptions.IgnoreCase);
+			Regex writesCdR = new Regex("Does write CD-R media", RegexOptions.IgnoreCase);
 
 			this.cdrecord.Start();
 			
@@ -229,7 +229,7 @@ namespace VirtualPhotoOrganizer.Burning
 
 			while( ( line = this.cdrecord.StandardOutput.ReadLine() )!= null)
 			{
-				if(bc.IsMatch(line))
+				if(writesCdR.IsMatch(line))
 				{
 					isBurner = true;
 					break;
@@ -243,9 +243,9 @@ namespace VirtualPhotoOrganizer.Burning
 
 		private string GetDriveAddress(int index)
 		{
-			string fullstring  = this.drives[index];
-			int secondcomma = fullstring.IndexOf(' ', 1);
-			return fullstring.Substring(1, secondcomma);
+			string drive = this.drives[index];
+			int spaceIndex = drive.IndexOf(' ', 1);
+			return drive.Substring(1, spaceIndex);
 		}
 
 		private void InitProcess()
