@@ -277,7 +277,7 @@ namespace Gdi32 {
             // y counts from the top of the image, so it is subtracted from the last row in memory.
             // Example: width 10, height 5, 32bpp gives pBits = bits + 160, and GetPixel(2, 1) =
             // bits + 128.
-            return (byte*)(pBits - (y * rowStride) + (x * bytesPerPixel));
+            return pBits - (y * rowStride) + (x * bytesPerPixel);
         }
 
         public int Width {

@@ -104,34 +104,34 @@ namespace VirtualPhotoOrganizer.Photo
         /// </summary>
         private void ApplyChanges(Gdi32.HBITMAP image)
         {
-            float[][] numArray = null;
+            float[][] colorMatrix = null;
             if (this.Grayscale)
             {
-                numArray = PhotoPropChanger.GetGrayscaleMatrix();
+                colorMatrix = PhotoPropChanger.GetGrayscaleMatrix();
             }
             if (this.Sepia)
             {
-                numArray = PhotoPropChanger.CombineMatrices(numArray, PhotoPropChanger.GetSepiaMatrix());
+                colorMatrix = PhotoPropChanger.CombineMatrices(colorMatrix, PhotoPropChanger.GetSepiaMatrix());
             }
             if (this.Contrast != 0)
             {
-                numArray = PhotoPropChanger.CombineMatrices(numArray, PhotoPropChanger.GetContrastMatrix(this.Contrast));
+                colorMatrix = PhotoPropChanger.CombineMatrices(colorMatrix, PhotoPropChanger.GetContrastMatrix(this.Contrast));
             }
             if (this.Brightness != 0)
             {
-                numArray = PhotoPropChanger.CombineMatrices(numArray, PhotoPropChanger.GetBrightnessMatrix(this.Brightness));
+                colorMatrix = PhotoPropChanger.CombineMatrices(colorMatrix, PhotoPropChanger.GetBrightnessMatrix(this.Brightness));
             }
             if (this.Saturation != 0)
             {
-                numArray = PhotoPropChanger.CombineMatrices(numArray, PhotoPropChanger.GetSaturationMatrix(this.Saturation));
+                colorMatrix = PhotoPropChanger.CombineMatrices(colorMatrix, PhotoPropChanger.GetSaturationMatrix(this.Saturation));
             }
             if (this.Gamma != 0)
             {
-                numArray = PhotoPropChanger.CombineMatrices(numArray, PhotoPropChanger.GetGammaMatrix(this.Gamma));
+                colorMatrix = PhotoPropChanger.CombineMatrices(colorMatrix, PhotoPropChanger.GetGammaMatrix(this.Gamma));
             }
-            if (numArray != null)
+            if (colorMatrix != null)
             {
-                image.ApplyColorMatrix(numArray);
+                image.ApplyColorMatrix(colorMatrix);
             }
             if (this.invert)
             {
@@ -276,10 +276,10 @@ namespace VirtualPhotoOrganizer.Photo
         /// <summary>
         /// Stretches the zoomed part of the source onto the whole destination bitmap.
         /// </summary>
-        private void GetCurrentImage(Gdi32.HDC srcImage, Gdi32.HDC hdcDestImage, Gdi32.HBITMAP destImage)
+        private void GetCurrentImage(Gdi32.HDC hdcSrcImage, Gdi32.HDC hdcDestImage, Gdi32.HBITMAP destImage)
         {
             System.Drawing.Rectangle dstRect = new System.Drawing.Rectangle(0, 0, destImage.Width, destImage.Height);
-            hdcDestImage.StretchBlt(srcImage, dstRect, this._ZoomRect);
+            hdcDestImage.StretchBlt(hdcSrcImage, dstRect, this._ZoomRect);
         }
 
         /// <summary>
@@ -357,12 +357,11 @@ namespace VirtualPhotoOrganizer.Photo
             selArea.X += this.CropRect.X;
             selArea.Y += this.CropRect.Y;
             this.RedEyeRemover.RemoveRedEyeEffect(this.OrigImage, selArea, tolerance, saturation);
-            selArea.X = (int)Math.Round((double)(((float)selArea.X) * this.ScaleW));
-            selArea.Y = (int)Math.Round((double)(((float)selArea.Y) * this.ScaleH));
-            selArea.Width = (int)Math.Round((double)(((float)selArea.Width) * this.ScaleW));
-            selArea.Height = (int)Math.Round((double)(((float)selArea.Height) * this.ScaleH));
-            Gdi32.AntiRedEye.AntiRedEyeArea item = new Gdi32.AntiRedEye.AntiRedEyeArea(selArea, tolerance, saturation);
-            this.AntiRedEyeAreas.Add(item);
+            selArea.X = (int)Math.Round(((float)selArea.X) * this.ScaleW);
+            selArea.Y = (int)Math.Round(((float)selArea.Y) * this.ScaleH);
+            selArea.Width = (int)Math.Round(((float)selArea.Width) * this.ScaleW);
+            selArea.Height = (int)Math.Round(((float)selArea.Height) * this.ScaleH);
+            this.AntiRedEyeAreas.Add(new Gdi32.AntiRedEye.AntiRedEyeArea(selArea, tolerance, saturation));
             this.RedrawImage = true;
             this.EndAntiRedEyePreview(true);
         }
@@ -410,8 +409,8 @@ namespace VirtualPhotoOrganizer.Photo
         {
             this._ImageRect.Width = width;
             this._ImageRect.Height = height;
-            width = (int)Math.Round((double)(((double)this.OrigImageWidth) / ((((double)this.CropRect.Width) / ((double)width)) * this.ScaleW)));
-            height = (int)Math.Round((double)(((double)this.OrigImageHeight) / ((((double)this.CropRect.Height) / ((double)height)) * this.ScaleH)));
+            width = (int)Math.Round(((double)this.OrigImageWidth) / ((((double)this.CropRect.Width) / ((double)width)) * this.ScaleW));
+            height = (int)Math.Round(((double)this.OrigImageHeight) / ((((double)this.CropRect.Height) / ((double)height)) * this.ScaleH));
             // Crop and zoom rectangles are first scaled back to on-disk coordinates, then scaled
             // down to the new size once the new scale factors are known.
             this.ResizeCropRect(this.ScaleW, this.ScaleH, false);
@@ -429,12 +428,12 @@ namespace VirtualPhotoOrganizer.Photo
             {
                 image = this.OrigImage.GetGdiPlusBitmap();
             }
-            System.Drawing.Bitmap bitmap2 = this.Resizer.Resize(image, width, height, interpolationMode);
+            System.Drawing.Bitmap resizedBitmap = this.Resizer.Resize(image, width, height, interpolationMode);
             image.Dispose();
             this.OrigImage.Dispose();
-            this.OrigImage = new Gdi32.HBITMAP(bitmap2);
+            this.OrigImage = new Gdi32.HBITMAP(resizedBitmap);
             this.hdcOrigImage.SelectBitmap(this.OrigImage);
-            bitmap2.Dispose();
+            resizedBitmap.Dispose();
             // Scale = on-disk size / new size; for example 1000 to 500 gives 2.0.
             this.ScaleW = ((double)this.OrigImageWidth) / ((double)width);
             this.ScaleH = ((double)this.OrigImageHeight) / ((double)height);
@@ -450,10 +449,10 @@ namespace VirtualPhotoOrganizer.Photo
         /// </summary>
         private void ResizeCropRect(double scaleW, double scaleH, bool boundsChecking)
         {
-            this.CropRect.X = (int)Math.Round((double)(((float)this.CropRect.X) * scaleW));
-            this.CropRect.Y = (int)Math.Round((double)(((float)this.CropRect.Y) * scaleH));
-            this.CropRect.Width = (int)Math.Round((double)(((float)this.CropRect.Width) * scaleW));
-            this.CropRect.Height = (int)Math.Round((double)(((float)this.CropRect.Height) * scaleH));
+            this.CropRect.X = (int)Math.Round(((float)this.CropRect.X) * scaleW);
+            this.CropRect.Y = (int)Math.Round(((float)this.CropRect.Y) * scaleH);
+            this.CropRect.Width = (int)Math.Round(((float)this.CropRect.Width) * scaleW);
+            this.CropRect.Height = (int)Math.Round(((float)this.CropRect.Height) * scaleH);
             if (boundsChecking)
             {
                 if (this.CropRect.Width > this._ImageRect.Width)
@@ -469,10 +468,10 @@ namespace VirtualPhotoOrganizer.Photo
 
         private void ResizeZoomRect(double scaleW, double scaleH, bool boundsChecking)
         {
-            this._ZoomRect.X = (int)Math.Round((double)(((float)this._ZoomRect.X) * scaleW));
-            this._ZoomRect.Y = (int)Math.Round((double)(((float)this._ZoomRect.Y) * scaleH));
-            this._ZoomRect.Width = (int)Math.Round((double)(((float)this._ZoomRect.Width) * scaleW));
-            this._ZoomRect.Height = (int)Math.Round((double)(((float)this._ZoomRect.Height) * scaleH));
+            this._ZoomRect.X = (int)Math.Round(((float)this._ZoomRect.X) * scaleW);
+            this._ZoomRect.Y = (int)Math.Round(((float)this._ZoomRect.Y) * scaleH);
+            this._ZoomRect.Width = (int)Math.Round(((float)this._ZoomRect.Width) * scaleW);
+            this._ZoomRect.Height = (int)Math.Round(((float)this._ZoomRect.Height) * scaleH);
             if (boundsChecking)
             {
                 if (this._ZoomRect.Width > this.CropRect.Width)
