@@ -28,14 +28,14 @@ namespace VirtualPhotoOrganizer.Photo
         {
             // Set when a read-only flag was removed so the file can be overwritten; the flag is
             // restored after saving. An exception during Save leaves the file writable.
-            bool flag = false;
+            bool readOnlyRemoved = false;
             if (File.Exists(path))
             {
                 FileAttributes attributes = File.GetAttributes(path);
                 if ((attributes & FileAttributes.ReadOnly) != 0)
                 {
                     File.SetAttributes(path, attributes ^ FileAttributes.ReadOnly);
-                    flag = true;
+                    readOnlyRemoved = true;
                 }
             }
 
@@ -50,7 +50,7 @@ namespace VirtualPhotoOrganizer.Photo
                 image.Save(path, this.Codec, encoderParams);
                 encoderParams.Dispose();
             }
-            if (flag)
+            if (readOnlyRemoved)
             {
                 File.SetAttributes(path, File.GetAttributes(path) | FileAttributes.ReadOnly);
             }

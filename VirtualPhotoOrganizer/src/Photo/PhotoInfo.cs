@@ -53,16 +53,16 @@ namespace VirtualPhotoOrganizer.Photo {
         //make a pretty filestring according to the file size
         //MB, KB, etc in a string
         private string GetFileSizeString(float size) {
-            float myFloat = 0.0F;
+            float rounded = 0.0F;
             // 1048576 is 1024 * 1024. For example, 2621440 gives "2.5 MB" and 1536 gives "1.5 KB",
             // formatted in the current culture.
             if (size >= 1048576) {
-                myFloat = (float)System.Math.Round(size / 1048576, 2);
-                return myFloat.ToString() + " MB";
+                rounded = (float)System.Math.Round(size / 1048576, 2);
+                return rounded.ToString() + " MB";
             }
             else if (size >= 1024) {
-                myFloat = (float)System.Math.Round(size / 1024, 2);
-                return myFloat.ToString() + " KB";
+                rounded = (float)System.Math.Round(size / 1024, 2);
+                return rounded.ToString() + " KB";
             }
             else return size.ToString() + " B";
         }

@@ -18,7 +18,7 @@ namespace VirtualPhotoOrganizer.Util
     /// </summary>
     class HTMLExporter
     {
-        public delegate void HtmlExportDoneDelegate(bool successful);
+        public delegate void HtmlExportDoneDelegate(bool cancelled);
 
         HtmlExportDoneDelegate doneDel;
         OperationAbort Cancel = new OperationAbort();
@@ -246,8 +246,7 @@ namespace VirtualPhotoOrganizer.Util
             // Always reached, so the progress dialog closes even after a cancel.
             this.ProgUpdate.BeginInvokeProcessFinished();
 
-            // The argument is the cancel flag, so true means the export was cancelled, whatever
-            // the delegate's parameter name suggests.
+            // The argument is the cancel flag, so true means the export was cancelled.
             doneDel(this.Cancel.Value);
             // Reset so this exporter can be used for another export.
             this.Cancel.Value = false;
@@ -558,9 +557,8 @@ namespace VirtualPhotoOrganizer.Util
                     "</h4>" +
                         "</center></font></body></html>";
 
-            string text = end;
             StreamWriter write = new StreamWriter(path, false);
-            write.Write(text);
+            write.Write(end);
             write.Close();
         }
 

@@ -14,13 +14,13 @@ namespace VirtualPhotoOrganizer.Util {
         /// <param name="xmlText">String of xml.</param>
         /// <returns>Position before the last closing tag, or 0 if none was found.</returns>
         protected int FindEndOfRootNode(string xmlText) {
-            int num = xmlText.Length - 1;
-            while (num >= 0) {
-                // The test at num - 1 runs even when num is 0, where it indexes outside the string
+            int pos = xmlText.Length - 1;
+            while (pos >= 0) {
+                // The test at pos - 1 runs even when pos is 0, where it indexes outside the string
                 // if the first character is '/'.
-                if ((xmlText[num] == '/') && (xmlText[num - 1] == '<'))
-                    return num - 1;
-                num--;
+                if ((xmlText[pos] == '/') && (xmlText[pos - 1] == '<'))
+                    return pos - 1;
+                pos--;
             }
             return 0;
         }
@@ -39,15 +39,15 @@ namespace VirtualPhotoOrganizer.Util {
         private void FindNode(out int nBegin, out int nEnd, string xmlText, string node, int index, int startPos, int endPos, bool includeNodes) {
             // Matches "<node>" exactly, so a tag written with attributes or spaces is not found.
             string begin = node + '>';                        // node> (without <)
-            int num = 0;
+            int found = 0;
             nBegin = startPos;
             nEnd = 0;
             // index is counted from 1; with index 0 the loop does not run and the search for the
             // closing tag starts at startPos.
-            while (num < index) {                               // don't stop until index is reached
+            while (found < index) {                             // don't stop until index is reached
                 nBegin = GetNextPos(xmlText, begin, nBegin, endPos);  // Get next position of node definition
                 if (nBegin != -1) {                               // if not out of range -> line loop;
-                    num++;
+                    found++;
                     // Moves nBegin past "node>" so it points at the first content character.
                     nBegin += begin.Length;
                 } else {                                        // if out of range set nEnd to endPos and exit method
@@ -80,8 +80,8 @@ namespace VirtualPhotoOrganizer.Util {
         private int GetNextPos(string xmlText, string searchStr, int startPos, int endPos) {
             // Limits i so a match cannot run past endPos; e.g. endPos 20 and a 6-char search gives
             // a last start of 14.
-            int num = endPos - searchStr.Length + 1;
-            for (int i = startPos; i < num; i++) {
+            int lastStart = endPos - searchStr.Length + 1;
+            for (int i = startPos; i < lastStart; i++) {
                 int j = 0;
                 if (xmlText[i] == '<')
                 {
@@ -110,7 +110,7 @@ namespace VirtualPhotoOrganizer.Util {
             int mnBegin, mnEnd;
             int snBegin, snEnd;
 
-            TXmlReader.ReaderReturnValue ls_returnValue = new TXmlReader.ReaderReturnValue();
+            TXmlReader.ReaderReturnValue returnValue = new TXmlReader.ReaderReturnValue();
 
             // An empty masterNode searches the whole text for subNode.
             if (masterNode.Length > 0)    // if no masterNode then start search of subNode at 0;
@@ -118,8 +118,8 @@ namespace VirtualPhotoOrganizer.Util {
                 FindNode(out mnBegin, out mnEnd, xmlText, masterNode, mnIndex, 0, xmlText.Length - 1, false);  // Get position of masterNode,
                 if (mnBegin == -1)             // Node not found
                 {
-                    ls_returnValue.foundNode = false;
-                    return ls_returnValue;
+                    returnValue.foundNode = false;
+                    return returnValue;
                 }
             } else {                          // if ("" is a masternode) start at 0
                 mnBegin = 0;
@@ -127,13 +127,13 @@ namespace VirtualPhotoOrganizer.Util {
             }
             FindNode(out snBegin, out snEnd, xmlText, subNode, snIndex, mnBegin, mnEnd, false);           // Find Node in the Masternode Space
             if (snBegin == -1) {                    // Node not found
-                ls_returnValue.foundNode = false;
-                return ls_returnValue;
+                returnValue.foundNode = false;
+                return returnValue;
             }
-            ls_returnValue.foundNode = true;                           // Exit here with node found.
+            returnValue.foundNode = true;                           // Exit here with node found.
             // Content is the raw text between the tags, including any child markup.
-            ls_returnValue.text = xmlText.Substring(snBegin, snEnd - snBegin);
-            return ls_returnValue;
+            returnValue.text = xmlText.Substring(snBegin, snEnd - snBegin);
+            return returnValue;
         }
     }
 }
