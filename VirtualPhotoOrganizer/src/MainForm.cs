@@ -218,14 +218,14 @@ namespace VirtualPhotoOrganizer
             {
                 foreach (Photo.Photo photo in this.CurrAlbum.Photos)
                 {
-                    int image = -1;
+                    int imageIndex = -1;
                     if (File.Exists(photo.Thumbnail))
                     {
                         // Read through a copy, so the thumbnail file stays free to be made again.
                         this.ilThumbs.Images.Add(Image.FromStream(new MemoryStream(File.ReadAllBytes(photo.Thumbnail))));
-                        image = this.ilThumbs.Images.Count - 1;
+                        imageIndex = this.ilThumbs.Images.Count - 1;
                     }
-                    this.lvPhotos.Items.Add(photo.Title, image);
+                    this.lvPhotos.Items.Add(photo.Title, imageIndex);
                 }
             }
             this.lvPhotos.EndUpdate();

@@ -290,7 +290,6 @@ namespace VirtualPhotoOrganizer.Controls
             {
                 File.Delete(a.AlbumPath);
                 FileInfo[] fi = d.GetFiles();
-                String s = d.FullName;
                 // The album directory is removed only when nothing else is left in it after the
                 // album file is deleted.
                 if (fi.Length == 0)
@@ -344,8 +343,7 @@ namespace VirtualPhotoOrganizer.Controls
         /// </summary>
         private static string GetDirectoryFromFilePath(string path)
         {
-            int i = 0;
-            i = path.Length - 1;
+            int i = path.Length - 1;
             for (; i > 0; i--)
             {
                 if (path[i] == Path.DirectorySeparatorChar)
@@ -1088,8 +1086,7 @@ namespace VirtualPhotoOrganizer.Controls
                 // then becomes null, which disables the album items in the context menu.
                 try
                 {
-                    Album a = (Album)tvAlbums.SelectedNode.Tag;
-                    SelAlbum = a;
+                    SelAlbum = (Album)tvAlbums.SelectedNode.Tag;
                 }
                 catch
                 {

@@ -32,9 +32,8 @@ namespace VirtualPhotoOrganizer.Photo {
 
         //return the directory path from a filepath
         private string GetDirectoryFromFilePath(string path) {
-            int pos = 0;
             // Position of the last directory separator in path
-            pos = path.Length - 1;
+            int pos = path.Length - 1;
             // Scans back to the last separator. For example, "C:\a\b.jpg" gives "C:\a". With no
             // separator, or only one at index 0, the result is "".
             for (; pos > 0; pos--) {

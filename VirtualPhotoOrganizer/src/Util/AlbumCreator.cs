@@ -412,9 +412,7 @@ namespace VirtualPhotoOrganizer.Util
         public static string GetDirectoryFromFilePath(string path)
         {
             // Scans backwards for the last separator; e.g. "C:\a\b.xml" gives "C:\a".
-            int n = 0;
-
-            n = (path.Length - 1);
+            int n = (path.Length - 1);
             while (n > 0)
             {
                 if (path[n] == Path.DirectorySeparatorChar)
