@@ -206,8 +206,35 @@ namespace Tests
         }
 
         /// <summary>
+        /// Presses and releases a mouse button on a node, running between the two what the context
+        /// menu chose, as Mono does.
+        /// </summary>
+        private static void Click(TreeView tree, MouseButtons button, TreeNode node, Action menu)
+        {
+            object[] e = { new MouseEventArgs(button, 1, node.Bounds.X + 2, node.Bounds.Y + 2, 0) };
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, e);
+            menu();
+            // The pane's mouse-up shows the menu again, in a loop of Mono's that ends once the
+            // menu's window is hidden.
+            EventHandler close = null;
+            close = delegate
+            {
+                Control wnd = (Control)typeof(Menu).GetField("Wnd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tree.ContextMenu);
+                if (wnd != null)
+                {
+                    wnd.Hide();
+                }
+            };
+            Application.Idle += close;
+            typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, e);
+            Application.Idle -= close;
+        }
+
+        /// <summary>
         /// A click on the album that is already selected does not keep the next album opened from
-        /// a file from being shown; deleting the last album leaves none selected.
+        /// a file from being shown; Delete from the right-click menu of an album that had no focus
+        /// leaves none selected, and a click then selects another; deleting the last album leaves
+        /// none selected.
         /// </summary>
         [Fact]
         public void OpenAlbum_ListsPhotos_AndDeleteRemovesItsFiles()
@@ -235,7 +262,17 @@ namespace Tests
             Assert.False(Directory.Exists(Path.GetDirectoryName(album.AlbumPath)));
             Assert.DoesNotContain(album.AlbumPath, pane.RootAlbum.Albums.Select(a => a.AlbumPath));
 
-            tree.SelectedNode = tree.Nodes[0];
+            Album gone = NewAlbum(Ui.TempDir(), "Gone", 1);
+            pane.OpenAlbumFromFile(gone);
+            Click(tree, MouseButtons.Left, tree.Nodes[0], () => { });
+            Ui.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Yes);
+            Click(tree, MouseButtons.Right, tree.Nodes[1], () => tree.ContextMenu.MenuItems.Cast<MenuItem>().Single(m => m.Text == "Delete").PerformClick());
+
+            Assert.False(Directory.Exists(Path.GetDirectoryName(gone.AlbumPath)));
+            Assert.Null(pane.SelectedAlbum);
+            Click(tree, MouseButtons.Left, tree.Nodes[0], () => { });
+            Assert.Equal("Other", pane.SelectedAlbum.AlbumName);
+
             Ui.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Yes);
             pane.DeleteAlbum();
 

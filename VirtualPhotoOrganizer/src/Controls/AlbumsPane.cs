@@ -238,7 +238,7 @@ namespace VirtualPhotoOrganizer.Controls
                     }
                     DeleteAlbum(SelAlbum);
                     tvAlbums.SelectedNode.Remove();
-                    // With no node left to select, no AfterSelect comes to clear SelAlbum.
+                    // When the tree selects no other node, no AfterSelect comes to clear SelAlbum.
                     if (tvAlbums.SelectedNode == null)
                     {
                         SelAlbum = null;
@@ -928,6 +928,12 @@ namespace VirtualPhotoOrganizer.Controls
         }
         private void tvAlbums_AfterSelect(object sender, TreeViewEventArgs e)
         {
+            // A right-click's mouse-up selects the node it pressed on; when the context menu's
+            // Delete removed that node, the tree selects none, and DeleteAlbum cleared SelAlbum.
+            if (tvAlbums.SelectedNode == null)
+            {
+                return;
+            }
             // Set by DeleteAlbum and by non-Ctrl keys. It makes the next selection change update
             // SelAlbum even if a mouse-down flag is pending.
             if (ForceSelAlbumUpdate)
